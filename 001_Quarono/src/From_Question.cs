@@ -1,0 +1,96 @@
+using System;
+using System.Windows.Forms;
+
+namespace Quarono
+{
+    public partial class From_Question : Form
+    {
+        /// <summary>
+        /// 0 is the only caller value this form handles; it means "delete the log", and Button_Yes
+        /// acts on nothing else.
+        /// </summary>
+        private int nCaller;
+
+        /// <summary>
+        /// InitializeComponent is never called here, so no controls exist; the form only logs and
+        /// closes.
+        /// </summary>
+        public From_Question()
+        {
+            ThisAddIn.g_log.Printf(true, "From_Question: no arguments 'caller'.");
+            Close();
+        }
+
+        public From_Question(int caller)
+        {
+            InitializeComponent();
+            nCaller = caller;
+
+            if (nCaller == 0)   // for delete log
+            {
+                Label_Question.Text = ThisAddIn.g_rm.GetString("MSG_Q_DEL_LOG");
+            }
+            else
+            {
+                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                Close();
+            }
+        }
+
+        /// <summary>
+        /// Message-only variant: Yes and No are hidden, so Done is the only button left to close
+        /// it.
+        /// </summary>
+        public From_Question(string szTitle, string szMsg)
+        {
+            InitializeComponent();
+            Button_Yes.Visible = false;
+            Button_No.Visible = false;
+
+            Text = szTitle;
+            Label_Question.Text = szMsg;
+        }
+
+        /// <summary>
+        /// Question variant: Done is hidden, so the dialog ends through Yes or No.
+        /// </summary>
+        public From_Question(int caller, Form_Setting form_setting)       // for setting form
+        {
+            InitializeComponent();
+
+            Button_Done.Visible = false;
+
+            nCaller = caller;
+
+            if (nCaller == 0)   // for delete log
+            {
+                Label_Question.Text = ThisAddIn.g_rm.GetString("MSG_Q_DEL_LOG");
+            }
+            else
+            {
+                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                Close();
+            }
+        }
+
+        private void Button_Yes_Click(object sender, EventArgs e)
+        {
+            // The log is deleted only for caller 0; any other caller just closes.
+            if (0 == nCaller)
+            {
+                ThisAddIn.g_log.Log_Delete();
+            }
+            Close();
+        }
+
+        private void Button_No_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void Button_Done_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Tools.Ribbon;
+using Quarono.UI;
+
+namespace Quarono
+{
+    public partial class Ribbon_Quarono
+    {
+        public Ribbon_Quarono()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
+        private void Ribbon_Quarono_Load(object sender, RibbonUIEventArgs e)
+        {
+        }
+
+
+        private void Button_Contacts_Click(object sender, RibbonControlEventArgs e)
+        {
+            UContact userCtrl = new UContact();
+            userCtrl.ShowDialog();
+
+            // ShowDialog blocks until the contacts dialog closes. A nonzero m_next2setting then
+            // opens the settings dialog straight away.
+            if (userCtrl.m_next2setting != 0)
+            {
+                var formSetting = new USetting();
+                formSetting.ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// A new modal settings dialog is created on every click.
+        /// </summary>
+        private void Button_Setting_Click(object sender, RibbonControlEventArgs e)
+        {
+            var formSetting = new USetting();
+            formSetting.ShowDialog();
+        }
+
+        private void Button_About_Click(object sender, RibbonControlEventArgs e)
+        {
+            var formFrom_About = new Form_About();
+            formFrom_About.ShowDialog();
+        }
+    }
+}
