@@ -157,5 +157,31 @@ namespace Quarono
         /// The number of columns expected in each contact CSV row.
         /// </summary>
         public const int CONTACT_CSV_FIELD_NUM = 67;
+
+        /// <summary>
+        /// Modes a sync worker reports through ReportProgress; Form_OWSync.UpdateUIProgress reads them.
+        /// </summary>
+        public enum PROGRESS_MODE { SET_PROGRESS, SET_PROGRESS2, M2O_SET_BAR_IMPORT, O2M_SET_BAR_FETCH, SET_SUCCESS_ADB_MESSAGE, SET_SYNC_RESULT }
+
+        /// <summary>
+        /// A failed export, as HWR.GetContentType reports it (ContentType.CONTACTS_FAILED).
+        /// </summary>
+        public enum ERR { CE_M2K_EXPDIR_NOEXIST = 1 << 3 }
+    }
+}
+
+namespace NLibQuarono
+{
+    /// <summary>
+    /// Address-book error codes; Constants.g_dicADB_ERRMSG pairs each with its ADB_ERRMSG_n message.
+    /// </summary>
+    public enum S_ERRCODE
+    {
+        S_SUCCESS = 0,
+        E_BAD_REQ = 1, E_AUTH_FAILED, E_INET_CONN_FAILED, E_INET_SEND_FAILED, E_INET_RECV_FAILED,
+        E_INET_RECV_TIMEOUT, E_INET_HTTP_STATUS_FAILED, E_INET_HTTP_HEADER_FAILED, E_INET_HTTP_CONTENT_FAILED,
+        E_INET_HTTP_PARAM_FAILED, E_ADB_MURUNAREBA, E_ADB_NANIJIRO, E_ADB_SERIAL_ID, E_ADB_NOEXIST_ID,
+        E_ADB_GROUP_EXIST, E_ADB_GROUP_NOT_FOUND, E_CUT_NOT_FOUND, E_ADB_MAX_EXCEED,
+        E_JSON_SERIALIZE = -1, E_JSGM_OUT_EDIT = -2, E_JSGM_OUT_EXIST = -3, E_JSGM_OUT_FIELD = -4, E_STRPTR_INVALID = -5
     }
 }

@@ -11,6 +11,10 @@ namespace Quarono
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup Contacts;
         internal Microsoft.Office.Tools.Ribbon.RibbonBox box1;
         internal Microsoft.Office.Tools.Ribbon.RibbonSeparator separator1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton Button_Contacts;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton Button_Calendar;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton Button_Setting;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton Button_About;
 
         /// <summary>
         /// 清除任何使用中的資源。
@@ -39,6 +43,7 @@ namespace Quarono
             this.box1 = this.Factory.CreateRibbonBox();
             this.separator1 = this.Factory.CreateRibbonSeparator();
             this.Button_Contacts = this.Factory.CreateRibbonButton();
+            this.Button_Calendar = this.Factory.CreateRibbonButton();
             this.Button_Setting = this.Factory.CreateRibbonButton();
             this.Button_About = this.Factory.CreateRibbonButton();
             this.Quarono.SuspendLayout();
@@ -64,6 +69,7 @@ namespace Quarono
             // box1
             // 
             this.box1.Items.Add(this.Button_Contacts);
+            this.box1.Items.Add(this.Button_Calendar);
             this.box1.Name = "box1";
             // 
             // separator1
@@ -77,6 +83,14 @@ namespace Quarono
             this.Button_Contacts.Name = "Button_Contacts";
             this.Button_Contacts.ShowImage = true;
             this.Button_Contacts.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.Button_Contacts_Click);
+            // 
+            // Button_Calendar
+            // 
+            this.Button_Calendar.ControlSize = Microsoft.Office.Core.RibbonControlSize.RibbonControlSizeLarge;
+            resources.ApplyResources(this.Button_Calendar, "Button_Calendar");
+            this.Button_Calendar.Name = "Button_Calendar";
+            this.Button_Calendar.ShowImage = true;
+            this.Button_Calendar.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.Button_Calendar_Click);
             // 
             // Button_Setting
             // 

@@ -14,6 +14,9 @@ namespace Quarono
 
         private void Ribbon_Quarono_Load(object sender, RibbonUIEventArgs e)
         {
+            // The calendar button follows the calendar setting; saving the settings switches it too.
+            ThisAddIn.g_buttonCalendar = Button_Calendar;
+            Button_Calendar.Visible = Storage.GetAccountInfo().GetCalOn() == 1;
         }
 
 
@@ -24,6 +27,19 @@ namespace Quarono
 
             // ShowDialog blocks until the contacts dialog closes. A nonzero m_next2setting then
             // opens the settings dialog straight away.
+            if (userCtrl.m_next2setting != 0)
+            {
+                var formSetting = new USetting();
+                formSetting.ShowDialog();
+            }
+        }
+
+        private void Button_Calendar_Click(object sender, RibbonControlEventArgs e)
+        {
+            UCalendar userCtrl = new UCalendar();
+            userCtrl.ShowDialog();
+
+            // A failed sign-in closes the calendar with m_next2setting set.
             if (userCtrl.m_next2setting != 0)
             {
                 var formSetting = new USetting();

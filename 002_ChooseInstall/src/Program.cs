@@ -238,10 +238,8 @@ namespace ChooseInstall {
                 RegistryKey localMachine = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, (arch == ARCH.x64) ? RegistryView.Registry64 : RegistryView.Registry32);
                 using (RegistryKey key = localMachine.OpenSubKey(OfficeRoot)) {
                     for (int i = 0; i < key.SubKeyCount; i++) {
-                        // The pattern needs exactly two digits before the separator, so
-                        // single-digit keys such as "7.0" or "9.0" never match; the unescaped dot
-                        // also accepts any character there.
-                        Regex regex = new Regex(@"^(\d\d.\d$)");
+                        // Version keys such as "9.0" or "16.0" match; names such as "Common" do not.
+                        Regex regex = new Regex(@"^(\d+\.\d$)");
                         Match match = regex.Match(key.GetSubKeyNames()[i]);
                         if (match.Success) {
                             versions.Add(match.Groups[1].ToString());

@@ -9,9 +9,7 @@ using Newtonsoft.Json;
 using System.Reflection;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using System.Security.Cryptography.X509Certificates;
-using static Quarono.UserCtrl.UWebViewBase;
 
-using Quarono.UserCtrl;
 
 using Quarono.XLib;
 

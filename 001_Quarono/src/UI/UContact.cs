@@ -10,9 +10,7 @@ using Newtonsoft.Json;
 using System.Reflection;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using System.Security.Cryptography.X509Certificates;
-using static Quarono.UserCtrl.UWebViewBase;
 
-using Quarono.UserCtrl;
 
 namespace Quarono.UI
 {
@@ -92,7 +90,7 @@ namespace Quarono.UI
         async void UContact_Load(object sender, EventArgs e)
         {
             ScriptManagerWV2_Base ms = new ScriptManagerWV2_Contact(this, uWV2);
-            string url = ThisAddIn.m_WebBaseDir2;
+            string url = m_WebBaseDir2;
 
             await InitializeCoreWebView2Async(ms);
             // Needs CoreWebView2, which exists only after the await. DenyCors serves the files to

@@ -8,9 +8,7 @@ using static Quarono.ThisAddIn;
 using Newtonsoft.Json;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using System.Security.Cryptography.X509Certificates;
-using static Quarono.UserCtrl.UWebViewBase;
 
-using Quarono.UserCtrl;
 
 namespace Quarono.UI
 {
@@ -37,7 +35,7 @@ namespace Quarono.UI
         /// </summary>
         private void UWV2LoadCont()
         {
-            string url = ThisAddIn.m_WebBaseDir2;
+            string url = m_WebBaseDir2;
 
             // Same folder as contacts under a different host name, so each window has its own
             // origin.

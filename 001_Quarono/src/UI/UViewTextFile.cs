@@ -2,8 +2,6 @@ using System;
 using System.Drawing; using System.Data; using System.Text; 
 using System.Windows.Forms;
 using System.IO;
-using m2knamespace;
-using Byn.Word;
 using System.ComponentModel;
 
 namespace Quarono.UI

@@ -5,13 +5,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
 using System.IO;
-using m2knamespace;
-using Byn.Word;
 using Microsoft.Web.WebView2;
 using Microsoft.Web.WebView2.Core;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
 using Quarono.XLib;
+using Quarono.Lib;
 using Newtonsoft.Json;
 using Exception = System.Exception;
 

@@ -1,6 +1,7 @@
 // M2KV7 的j=cgi_api cgi类型接口
 using System;
 using Newtonsoft.Json;
+using Quarono.Lib;
 
 namespace Quarono.XLib
 {
