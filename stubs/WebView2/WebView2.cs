@@ -3,14 +3,17 @@
 // Only the members the add-in calls are here.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -103,6 +106,7 @@ namespace Microsoft.Web.WebView2.Core
     /// </summary>
     public class CoreWebView2Environment
     {
+        static readonly List<Process> s_browsers = new List<Process>();
         int m_port;
 
         /// <summary>
@@ -117,22 +121,44 @@ namespace Microsoft.Web.WebView2.Core
                 Directory.CreateDirectory(dir);
                 string portFile = Path.Combine(dir, "DevToolsActivePort");
                 File.Delete(portFile);
+                string extra = Environment.GetEnvironmentVariable("WEBVIEW2_ADDITIONAL_BROWSER_ARGUMENTS") ?? "";
+                Match fixedPort = Regex.Match(extra, @"--remote-debugging-port=([1-9][0-9]*)");
                 string args = "--headless --no-sandbox --disable-gpu --disable-quic --no-first-run --disable-background-networking"
                     + " --disable-component-update --disable-sync --remote-debugging-port=0 \"--user-data-dir=" + dir + "\" "
-                    + Environment.GetEnvironmentVariable("WEBVIEW2_ADDITIONAL_BROWSER_ARGUMENTS") + " about:blank";
-                Process p = Process.Start(new ProcessStartInfo("/usr/bin/chromium", args) { UseShellExecute = false });
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { p.Kill(); } catch (Exception) { } };
-                // Chromium writes the port it listens on (first line) once DevTools is up.
+                    + extra + " about:blank";
+                // Chromium ends with the program, however the program ends: a shell started beside it
+                // kills it once the program's end of its input is closed.
+                Process p = Process.Start(new ProcessStartInfo("/bin/sh",
+                    "-c \"exec 3<&0 >/dev/null 2>&1; (read x <&3; kill $$) & exec /usr/bin/chromium \\\"$@\\\"\" sh " + args)
+                    { UseShellExecute = false, RedirectStandardInput = true });
+                lock (s_browsers)
+                    s_browsers.Add(p);
+                // A port given in the extra arguments is used as it is; for port 0 Chromium writes the
+                // port it chose (first line) to DevToolsActivePort.
                 for (int i = 0; i < 300 && !p.HasExited; i++)
                 {
                     Thread.Sleep(100);
                     string[] lines = File.Exists(portFile) ? File.ReadAllLines(portFile) : new string[0];
-                    if (lines.Length >= 2)
-                        return new CoreWebView2Environment { m_port = int.Parse(lines[0]) };
+                    int port = fixedPort.Success ? int.Parse(fixedPort.Groups[1].Value) : lines.Length >= 2 ? int.Parse(lines[0]) : 0;
+                    if (port != 0 && Listens(port))
+                        return new CoreWebView2Environment { m_port = port };
                 }
                 try { p.Kill(); } catch (Exception) { }
                 throw new InvalidOperationException("Chromium did not start DevTools in " + dir);
             });
+        }
+
+        static bool Listens(int port)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", port).Close();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -180,6 +206,7 @@ namespace Microsoft.Web.WebView2.Core
         readonly Control m_control;
         Task m_sending = Task.CompletedTask;
         int m_lastId;
+        volatile bool m_closed;
 
         public CoreWebView2CookieManager CookieManager { get; }
 
@@ -194,6 +221,9 @@ namespace Microsoft.Web.WebView2.Core
             CoreWebView2 core = new CoreWebView2(control);
             await core.m_ws.ConnectAsync(await environment.NewPage(), CancellationToken.None);
             _ = Task.Run(core.Receive);
+            // New documents get their scripts and bindings only with these enabled.
+            await core.Send("Page.enable");
+            await core.Send("Runtime.enable");
             await core.Send("Runtime.addBinding", new { name = BINDING });
             return core;
         }
@@ -230,6 +260,7 @@ namespace Microsoft.Web.WebView2.Core
         internal void Close()
         {
             Post("Page.close");
+            m_closed = true;
         }
 
         internal async Task<string> ExecuteScript(string script)
@@ -249,6 +280,8 @@ namespace Microsoft.Web.WebView2.Core
 
         internal Task<JObject> Send(string method, object parameters = null)
         {
+            if (m_closed)
+                return Task.FromException<JObject>(new ObjectDisposedException("CoreWebView2", "The page is closed."));
             int id = Interlocked.Increment(ref m_lastId);
             TaskCompletionSource<JObject> call = new TaskCompletionSource<JObject>(TaskCreationOptions.RunContinuationsAsynchronously);
             m_calls[id] = call;
@@ -266,8 +299,11 @@ namespace Microsoft.Web.WebView2.Core
 
         internal void Post(string method, object parameters = null)
         {
-            Send(method, parameters).ContinueWith(t => Console.Error.WriteLine("WebView2: " + method + ": " + t.Exception.InnerException.Message),
-                TaskContinuationOptions.OnlyOnFaulted);
+            Send(method, parameters).ContinueWith(t =>
+            {
+                if (!(t.Exception.InnerException is ObjectDisposedException))
+                    Console.Error.WriteLine("WebView2: " + method + ": " + t.Exception.InnerException.Message);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         async Task Receive()
@@ -292,6 +328,8 @@ namespace Microsoft.Web.WebView2.Core
             catch (Exception)
             {
             }
+            m_closed = true;
+            m_ws.Dispose();
             foreach (int id in m_calls.Keys)
                 if (m_calls.TryRemove(id, out TaskCompletionSource<JObject> call))
                     call.TrySetException(new ObjectDisposedException("CoreWebView2", "The page is closed."));
