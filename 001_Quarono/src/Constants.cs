@@ -160,8 +160,9 @@ namespace Quarono
 
         /// <summary>
         /// Modes a sync worker reports through ReportProgress; Form_OWSync.UpdateUIProgress reads them.
+        /// CSV.CSV_Compose reports SET_PROGRESS2 as 3.
         /// </summary>
-        public enum PROGRESS_MODE { SET_PROGRESS, SET_PROGRESS2, M2O_SET_BAR_IMPORT, O2M_SET_BAR_FETCH, SET_SUCCESS_ADB_MESSAGE, SET_SYNC_RESULT }
+        public enum PROGRESS_MODE { SET_PROGRESS, M2O_SET_BAR_IMPORT, O2M_SET_BAR_FETCH, SET_PROGRESS2, SET_SUCCESS_ADB_MESSAGE, SET_SYNC_RESULT }
 
         /// <summary>
         /// A failed export, as HWR.GetContentType reports it (ContentType.CONTACTS_FAILED).

@@ -32,7 +32,7 @@ namespace Quarono
         private string g_szCookie;
         private string g_szCrumb;
 
-        private Form_Setting g_parent_setting;
+        private UI.USetting g_parent_setting;
         private Account g_Account;
 
         private BackgroundWorker g_BWGetADBS;
@@ -52,7 +52,7 @@ namespace Quarono
             Close();
         }
 
-        public Form_ChooseContacts(Form_Setting form_setting)
+        public Form_ChooseContacts(UI.USetting form_setting)
         {
             g_szDefaultABID = "";
             g_szDefaultABName = ThisAddIn.g_rm.GetString("DEFAULT_ABName");

@@ -63,7 +63,7 @@ namespace Quarono
             if (string.IsNullOrEmpty(g_Account.GetHost()))
             {
                 ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), "Form_GetM2kCookie_Load: empty hostname, pop up setting.");
-                Form_Setting f = new Form_Setting();
+                UI.USetting f = new UI.USetting();
                 f.ShowDialog();
                 g_Account = Storage.GetAccountInfo();
             }
@@ -162,9 +162,9 @@ namespace Quarono
                 }
 
                 // "key=xxxxxx;" --> key="xxxxxxxx"
-                cookieMatch = Regex.Match(w.Document.Cookie, @"key=(\S*);");
-                // The pattern needs a ';' after the value. In "a=1; key=ab12; b=2" it captures
-                // "ab12", but a key that is the last cookie, with no ';', does not match.
+                cookieMatch = Regex.Match(w.Document.Cookie, @"key=([^;\s]*)");
+                // The value ends at a ';' or at the end, so "a=1; key=ab12; b=2" and "a=1; key=ab12"
+                // both give "ab12".
                 if (cookieMatch.Success)
                 {
                     bGetCookie = true;

@@ -6,10 +6,10 @@ namespace Quarono
     public partial class From_Question : Form
     {
         /// <summary>
-        /// 0 is the only caller value this form handles; it means "delete the log", and Button_Yes
-        /// acts on nothing else.
+        /// 0 means "delete the log" and 2 "stop the sync"; Button_Yes acts on nothing else.
         /// </summary>
         private int nCaller;
+        private Form_OWSync g_form_owsync;
 
         /// <summary>
         /// InitializeComponent is never called here, so no controls exist; the form only logs and
@@ -54,7 +54,7 @@ namespace Quarono
         /// <summary>
         /// Question variant: Done is hidden, so the dialog ends through Yes or No.
         /// </summary>
-        public From_Question(int caller, Form_Setting form_setting)       // for setting form
+        public From_Question(int caller, UI.USetting form_setting)       // for setting form
         {
             InitializeComponent();
 
@@ -73,12 +73,40 @@ namespace Quarono
             }
         }
 
+        /// <summary>
+        /// Question variant for the sync form: Yes tells it to stop.
+        /// </summary>
+        public From_Question(int caller, Form_OWSync form_owsync)
+        {
+            InitializeComponent();
+
+            Button_Done.Visible = false;
+
+            nCaller = caller;
+            g_form_owsync = form_owsync;
+
+            if (nCaller == 2)   // for stop sync
+            {
+                Label_Question.Text = ThisAddIn.g_rm.GetString("MSG_Q_STOP_SYNC");
+            }
+            else
+            {
+                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                Close();
+            }
+        }
+
         private void Button_Yes_Click(object sender, EventArgs e)
         {
-            // The log is deleted only for caller 0; any other caller just closes.
+            // The log is deleted only for caller 0 and the sync stopped only for caller 2; any
+            // other caller just closes.
             if (0 == nCaller)
             {
                 ThisAddIn.g_log.Log_Delete();
+            }
+            else if (2 == nCaller)
+            {
+                g_form_owsync.IsStopOWSync(true);
             }
             Close();
         }

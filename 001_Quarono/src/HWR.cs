@@ -292,8 +292,8 @@ namespace Quarono
             {
                 // Tick-based boundary, so it is unlikely to occur inside the CSV text.
                 string szBoundaryTimeStamp = "------------------------" + DateTime.Now.Ticks.ToString();
-                // Multipart lines need CRLF, which Environment.NewLine gives on Windows.
-                string szEndLine = Environment.NewLine;
+                // Multipart lines end in CRLF on every system.
+                string szEndLine = "\r\n";
                 string szStringFormat = "--" + szBoundaryTimeStamp + szEndLine +
                     "Content-Disposition: form-data; name=\"{0}\"" + szEndLine + szEndLine + "{1}" + szEndLine;
                 // This part ends with the closing "--boundary--", so it must be appended last.

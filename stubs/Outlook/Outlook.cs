@@ -31,7 +31,14 @@ namespace OutlookStandIn
 		{
 			m_storePath = storePath;
 			if (File.Exists(storePath)) Read(JObject.Parse(File.ReadAllText(storePath)));
-			Microsoft.Office.Interop.Outlook.Application.Changed += (s, e) => Save();
+			Microsoft.Office.Interop.Outlook.Application.Changed += Save;
+		}
+
+		/// <summary>Unloads the add-in, as Outlook does when it closes; the store is no longer written.</summary>
+		public void Stop()
+		{
+			AddIn.Stop();
+			Microsoft.Office.Interop.Outlook.Application.Changed -= Save;
 		}
 
 		/// <summary>Loads the add-in from the dll beside this program, runs its startup, and loads its ribbons.</summary>
@@ -88,7 +95,7 @@ namespace OutlookStandIn
 				new JProperty("folders", new JArray(f.Folders.Select(WriteFolder))));
 		}
 
-		public void Save()
+		void Save(object sender, EventArgs e)
 		{
 			var j = new JObject(
 				new JProperty("mail", new JObject(new JProperty("subject", Mail.Subject),
@@ -154,7 +161,7 @@ namespace OutlookStandIn
 			var host = new OutlookHost(args.Length > 0 ? args[0] : "outlook-store.json");
 			host.LoadAddIn(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Quarono.dll"));
 			System.Windows.Forms.Application.Run(new ComposeWindow(host));
-			host.AddIn.Stop();
+			host.Stop();
 		}
 	}
 }

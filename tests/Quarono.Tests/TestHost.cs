@@ -6,6 +6,9 @@ using Microsoft.Office.Tools.Ribbon;
 using OutlookStandIn;
 using Quarono;
 
+// The tests share the add-in's statics (its settings folder, log and ribbon), so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Quarono.Tests
 {
 	/// <summary>
@@ -66,7 +69,7 @@ namespace Quarono.Tests
 
 		public void Dispose()
 		{
-			Outlook.AddIn.Stop();
+			Outlook.Stop();
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
 		}
 	}

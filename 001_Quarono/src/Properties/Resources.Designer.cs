@@ -24,15 +24,15 @@ namespace Quarono.Properties {
             }
         }
         
-        internal static System.Drawing.Bitmap ico03 {
+        internal static System.Drawing.Icon ico03 {
             get {
-                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("ico03")));
+                return ((System.Drawing.Icon)(ResourceManager.GetObject("ico03")));
             }
         }
         
-        internal static System.Drawing.Bitmap ico04 {
+        internal static System.Drawing.Icon ico04 {
             get {
-                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("ico04")));
+                return ((System.Drawing.Icon)(ResourceManager.GetObject("ico04")));
             }
         }
         
