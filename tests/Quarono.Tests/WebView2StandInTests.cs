@@ -43,7 +43,7 @@ namespace Quarono.Tests
                 {
                     try
                     {
-                        CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, Path.Combine(Path.GetTempPath(), "Quarono.Tests.wv2"));
+                        CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, dir + ".wv2");
                         await wv.EnsureCoreWebView2Async(env);
                         wv.CoreWebView2.AddHostObjectToScript("h", host);
                         // Written as the add-in writes its folder: backslashes and a trailing one.
