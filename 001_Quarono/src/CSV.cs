@@ -289,7 +289,6 @@ namespace Quarono
 
             private byte[] s_TailSpaceTrunc(byte[] szFieldBuf, int nQuoteBgn)
             {
-                byte[] szFieldBufTrunc = new byte[MAX_CSV_FIELD_LEN];
                 int nValidLen = 0;
 
                 if (szFieldBuf == null)
@@ -310,6 +309,8 @@ namespace Quarono
                     }
                 }
 
+                // Sized to the field, with the zero that ends it.
+                byte[] szFieldBufTrunc = new byte[i + 2];
                 if (0 <= i)
                 {
                     if (nQuoteBgn > 0 && '\"' == szFieldBuf[i])

@@ -187,9 +187,8 @@ namespace Quarono
                     }
                     if ('d' == c || 'D' == c) { szchr = szchr.Substring(1); }
                     int intHex = Convert.ToInt32(szchr, nBase);
-                    // The cast keeps only the low 16 bits, so code points above 0xFFFF come out as
-                    // a different character.
-                    szRes += ((char)intHex).ToString();
+                    // Code points above 0xFFFF become a surrogate pair.
+                    szRes += char.ConvertFromUtf32(intHex);
                 }
                 catch (Exception e)
                 {

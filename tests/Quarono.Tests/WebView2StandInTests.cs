@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
@@ -33,42 +32,38 @@ namespace Quarono.Tests
             Host host = new Host();
             string result = null;
             Exception error = null;
-            Thread ui = new Thread(() =>
+            Form form = new Form();
+            WebView2 wv = new WebView2 { Dock = DockStyle.Fill };
+            form.Controls.Add(wv);
+            host.Ui = wv;
+            var timeout = new System.Windows.Forms.Timer { Interval = 60000 };
+            timeout.Tick += (s, e) => form.Close();
+            form.Load += async (s, e) =>
             {
-                Form form = new Form();
-                WebView2 wv = new WebView2 { Dock = DockStyle.Fill };
-                form.Controls.Add(wv);
-                host.Ui = wv;
-                form.Load += async (s, e) =>
+                try
                 {
-                    try
+                    CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, dir + ".wv2");
+                    await wv.EnsureCoreWebView2Async(env);
+                    wv.CoreWebView2.AddHostObjectToScript("h", host);
+                    // Written as the add-in writes its folder: backslashes and a trailing one.
+                    wv.CoreWebView2.SetVirtualHostNameToFolderMapping("test.local", dir + @"\", CoreWebView2HostResourceAccessKind.DenyCors);
+                    wv.Source = new Uri("http://test.local/U/p.htm");
+                    for (int i = 0; i < 100 && (result == null || result == "null"); i++)
                     {
-                        CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, dir + ".wv2");
-                        await wv.EnsureCoreWebView2Async(env);
-                        wv.CoreWebView2.AddHostObjectToScript("h", host);
-                        // Written as the add-in writes its folder: backslashes and a trailing one.
-                        wv.CoreWebView2.SetVirtualHostNameToFolderMapping("test.local", dir + @"\", CoreWebView2HostResourceAccessKind.DenyCors);
-                        wv.Source = new Uri("http://test.local/U/p.htm");
-                        for (int i = 0; i < 100 && (result == null || result == "null"); i++)
-                        {
-                            await Task.Delay(100);
-                            result = await wv.ExecuteScriptAsync("window.r");
-                        }
+                        await Task.Delay(100);
+                        result = await wv.ExecuteScriptAsync("window.r");
                     }
-                    catch (Exception x)
-                    {
-                        error = x;
-                    }
-                    form.Close();
-                };
-                Application.Run(form);
-            });
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            bool finished = ui.Join(60000);
+                }
+                catch (Exception x)
+                {
+                    error = x;
+                }
+                form.Close();
+            };
+            timeout.Start();
+            Application.Run(form);
+            timeout.Stop();
             Directory.Delete(dir, true);
-            Assert.True(finished, "the form did not finish in time");
             Assert.Null(error);
             Assert.True(host.CalledOnUi);
             Assert.Equal("\"n=42!\"", result);

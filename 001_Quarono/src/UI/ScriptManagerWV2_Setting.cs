@@ -82,6 +82,8 @@ namespace Quarono.UI
 			try{
 				UViewTextFile A = new UViewTextFile( Log.g_szLogFName);
 				A.ShowDialog();
+				// Disposed here, so the message boxes it owns are let go of now, not from the finalizer under Mono.
+				A.Dispose();
 			}catch(Exception){
 				ThisAddIn.g_log.Printf(true, "Ex");
 			}

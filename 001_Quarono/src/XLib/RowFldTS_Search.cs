@@ -24,12 +24,13 @@ namespace Quarono.XLib
 		{
 			// 字符【可仿模糊、完整、左模、右模】和空格
 			wQ = Regex.Escape(wQ);
-			wQ = wQ.Replace(@"\*", ".*");
+			wQ = wQ.Replace(@"\*", "[^\t]*");
 			wQ = wQ.Replace(@"\?", ".");
-			// Anchors become tabs, so "^ab" only matches right after a field separator. Matches
-			// containing a tab are dropped in runResult.
-			wQ = wQ.Replace("^", "\t");
-			wQ = wQ.Replace("$", "\t");
+			// Every field is framed by tabs, and matches containing a tab are dropped in runResult,
+			// so "*" stays in a field and the anchors look at the tabs without taking them: "^ab"
+			// only matches at a field's start.
+			wQ = wQ.Replace(@"\^", "(?<=\t)");
+			wQ = wQ.Replace(@"\$", "(?=\t)");
 			var regEx = new Regex(wQ, RegexOptions.IgnoreCase);
 
 			wI = 0; wB = 0; wNxt = mPosA[1];
