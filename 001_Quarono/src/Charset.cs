@@ -45,9 +45,7 @@ namespace Quarono
                     stEncode = Encoding.GetEncoding("gb2312");
                     break;
                 case MLG_CSET_I2022_JP:
-                    // ISO-2022-JP is decoded with shift_jis here, not with an iso-2022-jp
-                    // encoding.
-                    stEncode = Encoding.GetEncoding("shift_jis");
+                    stEncode = Encoding.GetEncoding("iso-2022-jp");
                     break;
                 case MLG_CSET_EUC_KR:
                     stEncode = Encoding.GetEncoding("euc-kr");

@@ -17,13 +17,13 @@ namespace Quarono.Tests
 {
 	public class ContactsTests
 	{
-		// Book 2 is Latin-1: the server sends the characters it lacks as entities.
+		// Book 2 is ISO-2022-JP: the server sends the characters it lacks as entities.
 		const string DATA = @"{'users':[{'user':'alice','password':'pw','books':[
 			{'id':'1','name':'Personal','contacts':[
 				{'NickName':'Bob','Email1Address':'bob@example.com'},
 				{'path':'/Friends','NickName':'Carol','Email1Address':'carol@example.com','Email2Address':'carol@example.org'},
 				{'path':'/Friends/School','NickName':'Dan','Email1Address':'dan@example.net'}]},
-			{'id':'2','name':'Latin','charset':'iso8859-1','contacts':[{'NickName':'王𠮷','Email1Address':'wang@example.com'}]}]}]}";
+			{'id':'2','name':'JIS','charset':'iso2022_jp','contacts':[{'NickName':'王𠮷','Email1Address':'wang@example.com'}]}]}]}";
 
 		/// <summary>The webmail server stand-in on a free port, over DATA.</summary>
 		class Server : IDisposable
