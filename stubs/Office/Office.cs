@@ -25,7 +25,6 @@ namespace Microsoft.Office.Interop.Outlook
 
 		public NameSpace Session { get; } = new NameSpace();
 		public Inspector Inspector { get; set; } = new Inspector();
-		public NameSpace GetNamespace(string type) { return Session; }
 		public Inspector ActiveInspector() { return Inspector; }
 	}
 
@@ -43,7 +42,6 @@ namespace Microsoft.Office.Interop.Outlook
 		public Items Items { get; }
 		public Folder() { Folders = new Folders(this); Items = new Items(this); }
 		public string FolderPath { get { return (Parent == null ? "\\\\" : Parent.FolderPath + "\\") + Name; } }
-		public void Delete() { Parent?.Folders.Remove(this); Application.OnChanged(); }
 	}
 
 	public class Folders : List<Folder>
@@ -86,8 +84,8 @@ namespace Microsoft.Office.Interop.Outlook
 	{
 		readonly ContactItem m_item;
 		public PropertyAccessor(ContactItem item) { m_item = item; }
-		public void SetProperty(string name, object value) { m_item.Properties[name] = value; }
-		public object GetProperty(string name)
+		void SetProperty(string name, object value) { m_item.Properties[name] = value; }
+		object GetProperty(string name)
 		{
 			object v;
 			return m_item.Properties.TryGetValue(name, out v) ? v : null;
@@ -138,7 +136,6 @@ namespace Microsoft.Office.Interop.Outlook
 		int m_type = (int)OlMailRecipientType.olTo;
 		public string Name { get; set; }
 		public string Address { get; set; }
-		public bool Resolved { get; set; }
 		public int Type { get { return m_type; } set { m_type = value; Application.OnChanged(); } }
 		/// <summary>Splits a display form such as "Name" &lt;address&gt; into its name and address.</summary>
 		public bool Resolve()
@@ -146,9 +143,8 @@ namespace Microsoft.Office.Interop.Outlook
 			var m = Regex.Match(Name, "^\\s*\"?(.*?)\"?\\s*<([^<>]+@[^<>]+)>\\s*$");
 			if (m.Success) { Name = m.Groups[1].Value.Trim(); Address = m.Groups[2].Value.Trim(); }
 			else if (Regex.IsMatch(Name, "^[^\\s@<>\"]+@[^\\s@<>\"]+$")) Address = Name;
-			Resolved = Address != null;
 			Application.OnChanged();
-			return Resolved;
+			return Address != null;
 		}
 	}
 }
