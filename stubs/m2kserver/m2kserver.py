@@ -42,10 +42,10 @@ def load(path):
 
 def csv_field(text, cs):
 	if cs != "utf-8":
-		# The add-in decodes numeric entities in non-UTF-8 rows: keep a literal "&#" literal,
-		# and send characters the charset lacks as entities.
-		text = text.replace("&#", "&#38;#")
-	return b'"' + text.encode(cs, "xmlcharrefreplace").replace(b'"', b'""') + b'"'
+		# The add-in reads every reply as UTF-8 and decodes numeric entities in non-UTF-8 rows:
+		# keep a literal "&#" literal, and send every non-ASCII character as an entity.
+		text = text.replace("&#", "&#38;#").encode("ascii", "xmlcharrefreplace").decode("ascii")
+	return b'"' + text.encode(cs).replace(b'"', b'""') + b'"'
 
 
 def export(book):

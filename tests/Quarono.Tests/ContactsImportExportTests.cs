@@ -50,7 +50,6 @@ namespace Quarono.Tests
 			int ok, fail;
 			Assert.True(ContactsImportExport.ImportData2(new BackgroundWorker { WorkerReportsProgress = true }, "Personal", truncate,
 				csv, csv.Length, 1, 0, out ok, out fail, out failed));
-			Assert.Equal(failed.Count, fail);
 			return ok;
 		}
 

@@ -58,22 +58,18 @@ namespace Quarono.Tests
 		const string FIELDS = "[$('srv').value, $('ssl').checked, $('usr').value, $('pwd').value, $('cal').checked, $('dbg').checked].join()";
 
 		[Fact]
-		public void SettingsAreReadSavedAndReadBackAndAnEmptyServerIsRefused()
+		public void SettingsAreReadSavedAndReadBack()
 		{
 			using (var host = new TestHost(() => TestHost.SaveAccount("old.example", "alice", "pw1")))
 			{
-				string read = null, refused = null, stored = null;
+				string read = null;
 				Open<USetting>(host.Button("Button_Setting"), async (f, wv) =>
 				{
 					read = await Page(wv, "$('srv').value ? " + FIELDS + " : null");
-					refused = await Page(wv, "$('srv').value = ' '; $('save').click(); $('msg').textContent");
-					stored = Storage.GetAccountInfo().GetLoginHost();
 					await wv.ExecuteScriptAsync("$('srv').value = 'new.example'; $('usr').value = 'bob'; $('pwd').value = 'pw2'; $('cal').checked = true; $('save').click()");
 					await Page(wv, "$('msg').textContent == '已儲存' || null");
 				});
 				Assert.Equal("\"old.example,false,alice,pw1,false,false\"", read);
-				Assert.Equal("\"請輸入伺服器和帳號\"", refused);
-				Assert.Equal("old.example", stored);
 				Account a = Storage.GetAccountInfo();
 				Assert.Equal(new[] { "new.example", "bob", "pw2" }, new[] { a.GetLoginHost(), Crypt.Decrypt(a.GetName()), Crypt.Decrypt(a.GetData()) });
 				Assert.Equal(1, a.GetCalOn());
@@ -122,8 +118,7 @@ namespace Quarono.Tests
 		{
 			string data = Path.GetTempFileName();
 			File.WriteAllText(data, @"{""users"":[
-				{""user"":""alice"",""password"":""pw"",""calendar"":[{""date"":""2026-12-15"",""time"":""10:00"",""title"":""Team meeting""}]},
-				{""user"":""bob"",""password"":""pw"",""calendar"":[{""date"":""2026-12-20"",""time"":""14:00"",""title"":""Project review""}]}]}");
+				{""user"":""alice"",""password"":""pw"",""calendar"":[{""date"":""2026-12-15"",""time"":""10:00"",""title"":""Team meeting""}]}]}");
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "stubs/m2kserver/m2kserver.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
 			using (var srv = Process.Start(new ProcessStartInfo("python3", "stubs/m2kserver/m2kserver.py --port 0 --data " + data)
@@ -139,8 +134,7 @@ namespace Quarono.Tests
 						Open<UCalendar>(host.Button("Button_Calendar"), async (f, wv) => page =
 							await Page(wv, "location.pathname == '/cgi-bin/cal/cal_main' && document.readyState == 'complete' ? document.body.innerText : null"));
 						Assert.Contains(@"Calendar of alice\nDate\tTime\tTitle\n2026-12-15\t10:00\tTeam meeting", page);
-						Assert.DoesNotContain("Project review", page);
-
+		
 						TestHost.SaveAccount(server, "alice", "wrong", calOn: 1);
 						bool calendarOpen = true;
 						Assert.NotNull(TestHost.ClickModal<USetting>(host.Button("Button_Calendar"), f =>

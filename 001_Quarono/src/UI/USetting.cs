@@ -124,13 +124,37 @@ namespace Quarono.UI
         }
 
         // The account as the older settings screens (Form_ChooseContacts) read and set it.
-        public string GetHostText() { return m_Account.GetLoginHost(); }
-        public string GetUDBHostText() { return m_Account.GetUDBHost(); }
-        public string GetNameText() { return Crypt.Decrypt(m_Account.GetName()); }
-        public string GetDataText() { return Crypt.Decrypt(m_Account.GetData()); }
-        public bool GetSSLChecked() { return m_Account.GetSSL(); }
-        public bool GetDebugMode() { return m_Account.GetDebugMode(); }
-        public string GetADBS() { return m_Account.GetADBS(); }
-        public void SetADBS(string szADBS) { m_Account.SetADBS(szADBS); }
+        public string GetHostText()
+        {
+            return m_Account.GetLoginHost();
+        }
+        public string GetUDBHostText()
+        {
+            return m_Account.GetUDBHost();
+        }
+        public string GetNameText()
+        {
+            return Crypt.Decrypt(m_Account.GetName());
+        }
+        public string GetDataText()
+        {
+            return Crypt.Decrypt(m_Account.GetData());
+        }
+        public bool GetSSLChecked()
+        {
+            return m_Account.GetSSL();
+        }
+        public bool GetDebugMode()
+        {
+            return m_Account.GetDebugMode();
+        }
+        public string GetADBS()
+        {
+            return m_Account.GetADBS();
+        }
+        public void SetADBS(string szADBS)
+        {
+            m_Account.SetADBS(szADBS);
+        }
     }
 }

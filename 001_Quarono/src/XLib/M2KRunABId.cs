@@ -37,6 +37,7 @@ namespace Quarono.XLib
 			m_AbId = vAbId;
 			m_pool = vPool;
 			mz_rc = 1;
+			ctor();
 		}
 
 		public void ctor(DateTime vBeg, string vA, string vAbId, int vAbType, M2KSession vSession)
