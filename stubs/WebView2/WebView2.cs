@@ -28,12 +28,19 @@ namespace Microsoft.Web.WebView2.WinForms
     }
 
     /// <summary>
-    /// The control shows only the address of its page; the page itself lives in Chromium.
+    /// The control shows the frames Chromium renders of its page (the address until the first one)
+    /// and hands the mouse and keyboard on to the page.
     /// </summary>
     public class WebView2 : Control, ISupportInitialize
     {
         Uri m_source;
         Task m_init;
+        Image m_frame;
+
+        public WebView2()
+        {
+            SetStyle(ControlStyles.Selectable, true);
+        }
 
         public bool AllowExternalDrop { get; set; }
         public CoreWebView2CreationProperties CreationProperties { get; set; }
@@ -81,17 +88,89 @@ namespace Microsoft.Web.WebView2.WinForms
             return CoreWebView2.ExecuteScript(script);
         }
 
+        /// <summary>
+        /// Takes a frame of the page, on the UI thread.
+        /// </summary>
+        internal void SetFrame(Image frame)
+        {
+            m_frame?.Dispose();
+            m_frame = frame;
+            Invalidate();
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            TextRenderer.DrawText(e.Graphics, m_source?.ToString() ?? "", Font, ClientRectangle, ForeColor,
-                TextFormatFlags.Left | TextFormatFlags.Top);
+            if (m_frame != null)
+                e.Graphics.DrawImageUnscaled(m_frame, 0, 0);
+            else
+                TextRenderer.DrawText(e.Graphics, m_source?.ToString() ?? "", Font, ClientRectangle, ForeColor,
+                    TextFormatFlags.Left | TextFormatFlags.Top);
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            CoreWebView2?.SetViewport(ClientSize);
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            Focus();
+            CoreWebView2?.Mouse("mousePressed", e, ModifierKeys);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            CoreWebView2?.Mouse("mouseReleased", e, ModifierKeys);
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            CoreWebView2?.Mouse("mouseMoved", e, ModifierKeys);
+        }
+
+        protected override void OnMouseWheel(MouseEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            CoreWebView2?.Mouse("mouseWheel", e, ModifierKeys);
+        }
+
+        /// <summary>
+        /// Tab, Enter and the arrows go to the page, not to the form.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return CoreWebView2.KeyName(keyData & Keys.KeyCode) != null || base.IsInputKey(keyData);
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (CoreWebView2?.Key(e.KeyCode, e.Modifiers) == true)
+                e.Handled = true;
+        }
+
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            base.OnKeyPress(e);
+            if (!char.IsControl(e.KeyChar) && (ModifierKeys & (Keys.Control | Keys.Alt)) == 0)
+            {
+                CoreWebView2?.Post("Input.insertText", new { text = e.KeyChar.ToString() });
+                e.Handled = true;
+            }
         }
 
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 CoreWebView2?.Close();
+                m_frame?.Dispose();
+            }
             base.Dispose(disposing);
         }
     }
@@ -203,20 +282,20 @@ namespace Microsoft.Web.WebView2.Core
         readonly ConcurrentDictionary<int, TaskCompletionSource<JObject>> m_calls = new ConcurrentDictionary<int, TaskCompletionSource<JObject>>();
         readonly ConcurrentDictionary<string, object> m_hosts = new ConcurrentDictionary<string, object>();
         readonly ConcurrentDictionary<string, string> m_folders = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        readonly Control m_control;
+        readonly WinForms.WebView2 m_control;
         Task m_sending = Task.CompletedTask;
         int m_lastId;
         volatile bool m_closed;
 
         public CoreWebView2CookieManager CookieManager { get; }
 
-        CoreWebView2(Control control)
+        CoreWebView2(WinForms.WebView2 control)
         {
             m_control = control;
             CookieManager = new CoreWebView2CookieManager(this);
         }
 
-        internal static async Task<CoreWebView2> Create(CoreWebView2Environment environment, Control control)
+        internal static async Task<CoreWebView2> Create(CoreWebView2Environment environment, WinForms.WebView2 control)
         {
             CoreWebView2 core = new CoreWebView2(control);
             await core.m_ws.ConnectAsync(await environment.NewPage(), CancellationToken.None);
@@ -225,7 +304,68 @@ namespace Microsoft.Web.WebView2.Core
             await core.Send("Page.enable");
             await core.Send("Runtime.enable");
             await core.Send("Runtime.addBinding", new { name = BINDING });
+            // The page is as big as the control, has the focus, and sends a frame whenever it changes.
+            core.SetViewport(control.ClientSize);
+            core.Post("Emulation.setFocusEmulationEnabled", new { enabled = true });
+            core.Post("Page.startScreencast", new { format = "png" });
             return core;
+        }
+
+        internal void SetViewport(Size size)
+        {
+            Post("Emulation.setDeviceMetricsOverride", new { width = Math.Max(size.Width, 1), height = Math.Max(size.Height, 1), deviceScaleFactor = 1, mobile = false });
+        }
+
+        static int Modifiers(Keys keys)
+        {
+            return ((keys & Keys.Alt) != 0 ? 1 : 0) | ((keys & Keys.Control) != 0 ? 2 : 0) | ((keys & Keys.Shift) != 0 ? 8 : 0);
+        }
+
+        internal void Mouse(string type, MouseEventArgs e, Keys modifiers)
+        {
+            string button = e.Button == MouseButtons.Left ? "left" : e.Button == MouseButtons.Right ? "right" : e.Button == MouseButtons.Middle ? "middle" : "none";
+            Post("Input.dispatchMouseEvent", new
+            {
+                type, x = e.X, y = e.Y, button = type == "mouseMoved" || type == "mouseWheel" ? "none" : button,
+                clickCount = type == "mouseMoved" || type == "mouseWheel" ? 0 : Math.Max(e.Clicks, 1),
+                deltaX = 0, deltaY = type == "mouseWheel" ? -e.Delta : 0, modifiers = Modifiers(modifiers)
+            });
+        }
+
+        /// <summary>
+        /// The DOM key name of the keys that go to the page as key events; null for the others.
+        /// </summary>
+        internal static string KeyName(Keys key)
+        {
+            switch (key)
+            {
+                case Keys.Enter: return "Enter";
+                case Keys.Back: return "Backspace";
+                case Keys.Delete: return "Delete";
+                case Keys.Tab: return "Tab";
+                case Keys.Left: return "ArrowLeft";
+                case Keys.Right: return "ArrowRight";
+                case Keys.Up: return "ArrowUp";
+                case Keys.Down: return "ArrowDown";
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// Presses and releases the key in the page; Enter also types its "\r".
+        /// </summary>
+        internal bool Key(Keys key, Keys modifiers)
+        {
+            string name = KeyName(key);
+            if (name == null)
+                return false;
+            Post("Input.dispatchKeyEvent", new
+            {
+                type = key == Keys.Enter ? "keyDown" : "rawKeyDown", key = name, code = name, windowsVirtualKeyCode = (int)key,
+                text = key == Keys.Enter ? "\r" : "", modifiers = Modifiers(modifiers)
+            });
+            Post("Input.dispatchKeyEvent", new { type = "keyUp", key = name, code = name, windowsVirtualKeyCode = (int)key, modifiers = Modifiers(modifiers) });
+            return true;
         }
 
         /// <summary>
@@ -354,6 +494,7 @@ namespace Microsoft.Web.WebView2.Core
                 {
                     case "Runtime.bindingCalled": OnHostCall(p); break;
                     case "Fetch.requestPaused": OnRequest(p); break;
+                    case "Page.screencastFrame": OnFrame(p); break;
                 }
             }
             catch (Exception x)
@@ -389,6 +530,14 @@ namespace Microsoft.Web.WebView2.Core
                 }
                 Post("Runtime.evaluate", new { expression = "chrome.webview.__calls[" + call["id"] + "](" + settle + ")", contextId = p["executionContextId"] });
             });
+        }
+
+        void OnFrame(JObject p)
+        {
+            Post("Page.screencastFrameAck", new { sessionId = (int)p["sessionId"] });
+            Image frame = Image.FromStream(new MemoryStream(Convert.FromBase64String((string)p["data"])));
+            if (m_control.IsHandleCreated && !m_control.IsDisposed)
+                m_control.BeginInvoke((MethodInvoker)delegate { m_control.SetFrame(frame); });
         }
 
         void OnRequest(JObject p)
