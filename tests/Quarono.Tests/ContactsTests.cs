@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -17,38 +16,13 @@ namespace Quarono.Tests
 {
 	public class ContactsTests
 	{
-		// Book 2 is ISO-2022-JP: the server sends the characters it lacks as entities.
-		const string DATA = @"{'users':[{'user':'alice','password':'pw','books':[
+		// Book 2 is ISO-2022-JP: the server sends its non-ASCII characters as entities.
+		static readonly string DATA = @"{'users':[{'user':'alice','password':'pw','books':[
 			{'id':'1','name':'Personal','contacts':[
 				{'NickName':'Bob','Email1Address':'bob@example.com'},
 				{'path':'/Friends','NickName':'Carol','Email1Address':'carol@example.com','Email2Address':'carol@example.org'},
 				{'path':'/Friends/School','NickName':'Dan','Email1Address':'dan@example.net'}]},
-			{'id':'2','name':'JIS','charset':'iso2022_jp','contacts':[{'NickName':'王𠮷','Email1Address':'wang@example.com'}]}]}]}";
-
-		/// <summary>The webmail server stand-in on a free port, over DATA.</summary>
-		class Server : IDisposable
-		{
-			public readonly string Host;
-			readonly string m_data = Path.GetTempFileName();
-			readonly Process m_p;
-
-			public Server()
-			{
-				string dir = AppDomain.CurrentDomain.BaseDirectory;
-				while (!File.Exists(Path.Combine(dir, "stubs/m2kserver/m2kserver.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-				File.WriteAllText(m_data, DATA.Replace('\'', '"'));
-				m_p = Process.Start(new ProcessStartInfo("python3", "stubs/m2kserver/m2kserver.py --port 0 --data " + m_data)
-					{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
-				Host = m_p.StandardOutput.ReadLine().Split(' ')[1];
-			}
-
-			public void Dispose()
-			{
-				m_p.Kill();
-				m_p.WaitForExit();
-				File.Delete(m_data);
-			}
-		}
+			{'id':'2','name':'JIS','charset':'iso2022_jp','contacts':[{'NickName':'王𠮷','Email1Address':'wang@example.com'}]}]}]}".Replace('\'', '"');
 
 		static async Task<string> Until(Func<Task<string>> get)
 		{
@@ -88,7 +62,7 @@ namespace Quarono.Tests
 		[Fact]
 		public void PicksContactsIntoTheMailAfterAWrongPasswordLedToTheSettings()
 		{
-			using (var srv = new Server())
+			using (var srv = new M2kServer(DATA))
 			using (var host = new TestHost(() => TestHost.SaveAccount(srv.Host, "alice", "wrong")))
 			{
 				string msg = null;
@@ -124,7 +98,7 @@ namespace Quarono.Tests
 			}
 		}
 
-		static ScriptManagerWV2_Contact Session(TestHost host, Server srv)
+		static ScriptManagerWV2_Contact Session(TestHost host, M2kServer srv)
 		{
 			var form = new UWebVw2Base { m_m2k_session = new M2KSession(host.Dir) };
 			form.Init();
@@ -145,7 +119,7 @@ namespace Quarono.Tests
 		[Fact]
 		public void LoadsABookFromItsCacheAndRefreshesItInTheBackground()
 		{
-			using (var srv = new Server())
+			using (var srv = new M2kServer(DATA))
 			using (var host = new TestHost())
 			{
 				var sm = Session(host, srv);
@@ -177,7 +151,7 @@ namespace Quarono.Tests
 		[Fact]
 		public void SearchesWithAnchorsAndWildcardsAndReadsANonUtf8Book()
 		{
-			using (var srv = new Server())
+			using (var srv = new M2kServer(DATA))
 			using (var host = new TestHost())
 			{
 				var sm = Session(host, srv);

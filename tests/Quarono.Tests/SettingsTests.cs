@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -116,41 +115,25 @@ namespace Quarono.Tests
 		[Fact]
 		public void TheCalendarShowsTheUsersEntriesAndAWrongPasswordLeadsToTheSettings()
 		{
-			string data = Path.GetTempFileName();
-			File.WriteAllText(data, @"{""users"":[
-				{""user"":""alice"",""password"":""pw"",""calendar"":[{""date"":""2026-12-15"",""time"":""10:00"",""title"":""Team meeting""}]}]}");
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "stubs/m2kserver/m2kserver.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-			using (var srv = Process.Start(new ProcessStartInfo("python3", "stubs/m2kserver/m2kserver.py --port 0 --data " + data)
-				{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+			using (var srv = new M2kServer(@"{""users"":[
+				{""user"":""alice"",""password"":""pw"",""calendar"":[{""date"":""2026-12-15"",""time"":""10:00"",""title"":""Team meeting""}]}]}"))
+			using (var host = new TestHost(() => TestHost.SaveAccount(srv.Host, "alice", "pw", calOn: 1)))
+			using (var boxes = new MessageBoxes())
 			{
-				string server = srv.StandardOutput.ReadLine().Split(' ')[1];
-				try
+				string page = null;
+				Open<UCalendar>(host.Button("Button_Calendar"), async (f, wv) => page =
+					await Page(wv, "location.pathname == '/cgi-bin/cal/cal_main' && document.readyState == 'complete' ? document.body.innerText : null"));
+				Assert.Contains(@"Calendar of alice\nDate\tTime\tTitle\n2026-12-15\t10:00\tTeam meeting", page);
+
+				TestHost.SaveAccount(srv.Host, "alice", "wrong", calOn: 1);
+				bool calendarOpen = true;
+				Assert.NotNull(TestHost.ClickModal<USetting>(host.Button("Button_Calendar"), f =>
 				{
-					using (var host = new TestHost(() => TestHost.SaveAccount(server, "alice", "pw", calOn: 1)))
-					using (var boxes = new MessageBoxes())
-					{
-						string page = null;
-						Open<UCalendar>(host.Button("Button_Calendar"), async (f, wv) => page =
-							await Page(wv, "location.pathname == '/cgi-bin/cal/cal_main' && document.readyState == 'complete' ? document.body.innerText : null"));
-						Assert.Contains(@"Calendar of alice\nDate\tTime\tTitle\n2026-12-15\t10:00\tTeam meeting", page);
-		
-						TestHost.SaveAccount(server, "alice", "wrong", calOn: 1);
-						bool calendarOpen = true;
-						Assert.NotNull(TestHost.ClickModal<USetting>(host.Button("Button_Calendar"), f =>
-						{
-							calendarOpen = Application.OpenForms.OfType<UCalendar>().Any();
-							return true;
-						}));
-						Assert.False(calendarOpen);
-						Assert.Equal(1, boxes.Count);
-					}
-				}
-				finally
-				{
-					srv.Kill();
-					File.Delete(data);
-				}
+					calendarOpen = Application.OpenForms.OfType<UCalendar>().Any();
+					return true;
+				}));
+				Assert.False(calendarOpen);
+				Assert.Equal(1, boxes.Count);
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -71,6 +72,31 @@ namespace Quarono.Tests
 		{
 			Outlook.Stop();
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+	}
+
+	/// <summary>The webmail server stand-in on a free port, over the data given as JSON.</summary>
+	public class M2kServer : IDisposable
+	{
+		public readonly string Host;
+		readonly string m_data = Path.GetTempFileName();
+		readonly Process m_p;
+
+		public M2kServer(string data)
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "stubs/m2kserver/m2kserver.py"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			File.WriteAllText(m_data, data);
+			m_p = Process.Start(new ProcessStartInfo("python3", "stubs/m2kserver/m2kserver.py --port 0 --data " + m_data)
+				{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+			Host = m_p.StandardOutput.ReadLine().Split(' ')[1];
+		}
+
+		public void Dispose()
+		{
+			m_p.Kill();
+			m_p.WaitForExit();
+			File.Delete(m_data);
 		}
 	}
 }
