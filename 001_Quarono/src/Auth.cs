@@ -66,7 +66,7 @@ namespace Quarono
 
             if (g_stAccount == null) { ThisAddIn.g_log.Printf(true, "GetM2KCookieAuto: null account."); g_bSuccess = false; return; }
 
-            szLoginHost = g_stAccount.GetHost();
+            szLoginHost = g_stAccount.GetLoginHost();
             // Both credentials must decrypt to non-empty text. Otherwise no request is sent and
             // the attempt fails.
             szName = Crypt.Decrypt(g_stAccount.GetName());

@@ -69,12 +69,13 @@ namespace Quarono
                     stEncode = Encoding.GetEncoding("utf-7");
                     break;
                 case MLG_CSET_UNICODE: // Big Endian
-                    // "utf-16" in .NET is little-endian, so the big-endian and little-endian codes
-                    // decode the same way.
-                    stEncode = Encoding.GetEncoding("utf-16");
+                    stEncode = Encoding.GetEncoding("utf-16BE");
                     break;
                 case MLG_CSET_UTF16LE:
                     stEncode = Encoding.GetEncoding("utf-16");
+                    break;
+                case MLG_CSET_GB18030:
+                    stEncode = Encoding.GetEncoding("gb18030");
                     break;
                 default:
                     break;
@@ -85,10 +86,16 @@ namespace Quarono
         private static bool ByteArrayToString(byte[] pbtData, Encoding stEncode, out string szData)
         {
             if (pbtData == null || stEncode == null) { szData = null; return false; }
-            // Reads up to the first zero byte. When there is no zero byte, IndexOf returns -1 and
-            // GetString throws ArgumentOutOfRangeException. Every field must therefore be
+            // Reads up to the first zero byte; UTF-16 up to the first zero character, or to the
+            // field's last whole character. Outside UTF-16, a field with no zero byte makes IndexOf
+            // return -1 and GetString throw ArgumentOutOfRangeException, so every field must be
             // zero-terminated.
-            szData = stEncode.GetString(pbtData, 0, Array.IndexOf<byte>(pbtData, 0));
+            int nEnd = Array.IndexOf<byte>(pbtData, 0);
+            if (stEncode is UnicodeEncoding)
+            {
+                for (nEnd = 0; nEnd + 1 < pbtData.Length && (pbtData[nEnd] != 0 || pbtData[nEnd + 1] != 0); nEnd += 2) { }
+            }
+            szData = stEncode.GetString(pbtData, 0, nEnd);
             return true;
         }
 
@@ -192,6 +199,7 @@ namespace Quarono
                 {
                     if (typeof(FormatException) == e.GetType() ||
                         typeof(ArgumentOutOfRangeException) == e.GetType() ||
+                        typeof(IndexOutOfRangeException) == e.GetType() ||
                         typeof(OverflowException) == e.GetType())
                     {
                         // A malformed, empty or overflowing entity such as "&#zz;" or "&#;" is

@@ -185,6 +185,7 @@ namespace Quarono
 
                     g_stM2KADBS = stM2KADBS.rgAdbooks;
                 }
+                else { g_szStatus = ThisAddIn.g_rm.GetString("MSG_ERR_SER_DATA"); }
             }
             catch (Exception ex)
             {
@@ -452,12 +453,12 @@ namespace Quarono
             for (int i = 0; i < TableLayoutPanel_ListADBS.RowCount; i++)
             {
                 //defind Control be a objecy
-                Control.ControlCollection stControls = TableLayoutPanel_ListADBS.GetControlFromPosition(0, i).Controls;
+                Control.ControlCollection stControls = TableLayoutPanel_ListADBS.GetControlFromPosition(0, i)?.Controls;
 				
                 Control stControl = null;
 
-                //just 1 object
-                if (0 < stControls.Count)
+                //just 1 object; a row without a control is passed over
+                if (stControls != null && 0 < stControls.Count)
                 {
                     stControl = stControls[0];
 

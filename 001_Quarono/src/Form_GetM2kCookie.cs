@@ -122,7 +122,7 @@ namespace Quarono
             if (w != null && w.Url.AbsolutePath.Contains(CGI_START))
             {
                 // parse "option?<param>" from "start?<param>"
-                string szOption = Regex.Replace(w.Url.AbsoluteUri, "start.*", CGI_OPTION);
+                string szOption = w.Url.GetLeftPart(UriPartial.Authority) + Regex.Replace(w.Url.AbsolutePath, "start.*", CGI_OPTION) + w.Url.Query;
                 webBrowser.Navigate(szOption);
             }
 

@@ -302,7 +302,7 @@ namespace Quarono
             int                             i;
             if (string.IsNullOrEmpty(g_szCookie) || g_Account == null)
             {
-                ThisAddIn.g_log.Printf(true, String.Format("g_OWSyncM2O_DoWork: null cookie or account, Cookie='{0}', Account='{1}'.", MaskSecret(g_szCookie), g_Account.ToString()));
+                ThisAddIn.g_log.Printf(true, String.Format("g_OWSyncM2O_DoWork: null cookie or account, Cookie='{0}', Account='{1}'.", MaskSecret(g_szCookie), g_Account?.ToString()));
                 g_OWSync.ReportProgress((int)Constants.PROGRESS_MODE.SET_SUCCESS_ADB_MESSAGE, new List<object> { ThisAddIn.g_rm.GetString("FORM_OWS_ERR_SYS"), ThisAddIn.g_rm.GetString("FORM_OWS_ERR_COOKIE_ACCOUNT"), null });
                 return;
             }
@@ -668,6 +668,13 @@ namespace Quarono
             string szNewStrChkSum = string.Empty;
 
             UpdateUIEnd();
+            // A sync that failed keeps the checksums it started with, so its books are synced again.
+            if (e.Error != null)
+            {
+                ThisAddIn.g_log.Printf(true, String.Format("g_OWSyncM2O_RunWorkerCompleted: ERRMSG='{0}'", e.Error.Message));
+                AddDetailsResults(ThisAddIn.g_rm.GetString("FORM_OWS_ERR_SYS"), e.Error.Message, null);
+                return;
+            }
 
             // This rebuilds the checksum string with one ';'-separated entry per ADB, in list
             // order, including unchanged ones. The position in the string must match the ADB
@@ -693,6 +700,11 @@ namespace Quarono
         private void g_OWSyncO2M_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             UpdateUIEnd();
+            if (e.Error != null)
+            {
+                ThisAddIn.g_log.Printf(true, String.Format("g_OWSyncO2M_RunWorkerCompleted: ERRMSG='{0}'", e.Error.Message));
+                AddDetailsResults(ThisAddIn.g_rm.GetString("FORM_OWS_ERR_SYS"), e.Error.Message, null);
+            }
         }
 
         private void UpdateUIProgress(int nMode, List<object> listData)

@@ -132,6 +132,7 @@ namespace Quarono
             {
                 szStatus = ex.Message;
                 outCookies = null;
+                response?.Close();
                 bRet = false;
                 szLog = Regex.Replace(szPostData, "PASSWD=(.*)([&]?.*)$", "PASSWD=***$2");
                 ThisAddIn.g_log.Printf(true, string.Format("HWR-GetCookies: Url='{0}', PostData='{1}', ERRMSG='{2}'", szUrl, szLog, ex.Message));
@@ -196,7 +197,7 @@ namespace Quarono
                 // If no closing "\">" is found, end is -1 and Substring throws, which is also
                 // caught in GetCookies.
                 var end = receivedHtml.IndexOf("\">", begin);
-                szUrl = szUrl.Substring(0, szUrl.IndexOf("/")) + receivedHtml.Substring(begin, end - begin);
+                szUrl = szUrl.Substring(0, szUrl.IndexOf("/", szUrl.IndexOf("//") + 2)) + receivedHtml.Substring(begin, end - begin);
                 return true;
             }
             else return false;
@@ -266,6 +267,7 @@ namespace Quarono
             {
                 szStatus = ex.Message;
                 outCookies = null;
+                response?.Close();
                 bRet = false;
                 szLog = Regex.Replace(szPostData, "PASSWD=(.*)([&]?.*)$", "PASSWD=***$2");
                 ThisAddIn.g_log.Printf(true, string.Format("HWR-GetCookiesCrumb: Url='{0}', PostData='{1}', ERRMSG='{2}'", szUrl, szLog, ex.Message));
@@ -284,6 +286,7 @@ namespace Quarono
         {
             bool bRet = false;
             HttpWebRequest request = null;
+            HttpWebResponse response = null;
             string szPostData = null;
 
             szResult = null;
@@ -341,7 +344,7 @@ namespace Quarono
                     return true;
                 }
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
 
                 Stream receivedStream = response.GetResponseStream();
                 Encoding encodefing = Encoding.GetEncoding(ThisAddIn.g_szUserCharset);
@@ -358,6 +361,7 @@ namespace Quarono
             catch (Exception ex)
             {
                 ThisAddIn.g_log.Printf(true, string.Format("ContactsImport: ERRMSG='{0}'", ex.Message));
+                response?.Close();
                 bRet = false;
             }
 
@@ -486,6 +490,7 @@ namespace Quarono
             catch (Exception ex)
             {
                 ThisAddIn.g_log.Printf(true, string.Format("ComtactsExport: ERRMSG='{0}'", ex.Message));
+                response?.Close();
                 pbtContent = null;
                 return false;
             }
@@ -543,6 +548,7 @@ namespace Quarono
             {
                 szStatus = ex.Message;
                 ThisAddIn.g_log.Printf(true, string.Format("GetResponse: ERRMSG='{0}'", ex.Message));
+                response?.Close();
                 bRet = false;
             }
 
@@ -553,6 +559,7 @@ namespace Quarono
         {
             bool bRet = false;
             HttpWebRequest request = null;
+            HttpWebResponse response = null;
             byte[] pbtDataBuffer = new byte[BUF_SIZE];
             szResponse = string.Empty;
 
@@ -567,7 +574,7 @@ namespace Quarono
                 request.Method = "GET";
                 request.AllowWriteStreamBuffering = true;
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 Stream receivedStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(receivedStream, Encoding.UTF8);
 
@@ -579,6 +586,7 @@ namespace Quarono
             catch (Exception ex)
             {
                 ThisAddIn.g_log.Printf(true, string.Format("GetResponseString: ERRMSG='{0}'", ex.Message));
+                response?.Close();
                 bRet = false;
             }
 

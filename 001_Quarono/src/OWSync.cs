@@ -495,7 +495,19 @@ namespace Quarono
                 // 1
                 bRet = Auth.GetM2KCookie(stAccount, 3/*OWSYNC_O2M*/, out szCookie, out szCrumb);
                 // 2
-                Sync_O2M(stAccount, szCookie, szCrumb);
+                if (bRet)
+                {
+                    Sync_O2M(stAccount, szCookie, szCrumb);
+                }
+                else // failed, as in m2o
+                {
+                    ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "runOWSync: get cookie failed.");
+                    if ((nFlags & (int)g_nFlags.OWS_AUTO) == 0)
+                    {
+                        From_Question f = new From_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("FORM_OWS_MSG_ERR_SER"));
+                        f.ShowDialog();
+                    }
+                }
             }
 
         }

@@ -82,8 +82,10 @@ namespace ChooseInstall {
                 try {
                     Console.Write("Start:{0}\n", install_x64);
                     Process.Start(install_x64);
-                } catch { 
-                    
+                } catch (Exception ex) {
+                    Console.Write("Cannot start the installer ({0})\n", ex.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             } else {
                 if (!File.Exists(install_x86)) {
@@ -96,7 +98,10 @@ namespace ChooseInstall {
                 try {
                     Console.Write("Start:{0}\n", install_x86);
                     Process.Start(install_x86);
-                } catch {
+                } catch (Exception ex) {
+                    Console.Write("Cannot start the installer ({0})\n", ex.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             }
         }
@@ -163,7 +168,8 @@ namespace ChooseInstall {
             if (!Environment.Is64BitOperatingSystem) return false; 
 
             Console.Write("enum Outlook registry...\n");
-            var officeVersion = getOfficeVersions();
+            // A 64-bit Outlook may be registered in the 64-bit view alone.
+            var officeVersion = getOfficeVersions().Union(getOfficeVersions(ARCH.x64));
             bool bitness_ok = false; 
             // Every installed version is checked and the flag is never reset, so one version
             // reporting x64 makes the result true even if another reports x86.

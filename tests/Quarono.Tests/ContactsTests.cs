@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -106,13 +108,20 @@ namespace Quarono.Tests
 			return new ScriptManagerWV2_Contact(form, null);
 		}
 
+		/// <summary>Waits for a book's background load, with a decimal comma in the thread's culture.</summary>
 		static JObject BgOver(ScriptManagerWV2_Contact sm, string id)
 		{
-			for (int i = 0; i < 300; i++, Thread.Sleep(100))
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				JObject s = JObject.Parse(sm.nStsABRunBg(id));
-				if ((int)s["aRet"] != 1) return s;
+				for (int i = 0; i < 300; i++, Thread.Sleep(100))
+				{
+					JObject s = JObject.Parse(sm.nStsABRunBg(id));
+					if ((int)s["aRet"] != 1) return s;
+				}
 			}
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 			throw new TimeoutException();
 		}
 
@@ -146,6 +155,19 @@ namespace Quarono.Tests
 				Assert.Equal(0, dirs());
 				Assert.Contains("Carol", sm.nGetDirContactS("1"));
 			}
+		}
+
+		/// <summary>Fields as CSV_Parse gives them: each one's bytes and a zero.</summary>
+		[Theory]
+		[InlineData("utf-16BE", "12")]
+		[InlineData("utf-16", "13")]
+		[InlineData("gb18030", "14")]
+		public void DecodesARecordInTheCharsetItsCodeNames(string charset, string code)
+		{
+			Func<Encoding, string, byte[]> field = (e, s) => e.GetBytes(s).Concat(new byte[] { 0 }).ToArray();
+			string[] row;
+			Assert.True(Charset.BytesArrayToStrings(new[] { field(Encoding.GetEncoding(charset), "王A𠮷"), null, null, field(Encoding.UTF8, code) }, out row));
+			Assert.Equal("王A𠮷", row[0]);
 		}
 
 		[Fact]

@@ -25,10 +25,12 @@ namespace Quarono.Lib
             cgicmd += vHost + Constants.CGIAPI_PATH;
             string postd = string.Format(Constants.CGICMD_LOGIN, Uri.EscapeDataString(vA), Uri.EscapeDataString(vP));
             string rlt = WGet.sUrlPost(cgicmd, postd);
-            if (rlt[0] != '*')
+            if (!rlt.StartsWith("*"))
             {
-                JM2kRet_Login jret1 = JsonConvert.DeserializeObject<JM2kRet_Login>(rlt);
-                if (jret1.status.code == 0)
+                JM2kRet_Login jret1 = null;
+                // A reply that is no JSON, or has no status, fails like a refused login.
+                try { jret1 = JsonConvert.DeserializeObject<JM2kRet_Login>(rlt); } catch (JsonException) { }
+                if (jret1?.status?.code == 0)
                 {
                     return jret1.data;
                 }

@@ -25,13 +25,15 @@ namespace Quarono.Lib
         public static string sUrlPost(string vUrl, string vPost)
         {
             byte[] postd = null;
+            HttpWebRequest requestReport = null;
+            HttpWebResponse respose = null;
             // Sets the protocol for the whole process, not just this request.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
             {
                 //開啟請求
                 ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
-                HttpWebRequest requestReport =
+                requestReport =
                     (HttpWebRequest)HttpWebRequest.Create(vUrl);
 
                 requestReport.ServerCertificateValidationCallback = ValidateServerCertificate;
@@ -50,7 +52,7 @@ namespace Quarono.Lib
                 sendPostdata.Close();
 
                 //取得回傳值
-                HttpWebResponse respose = (HttpWebResponse)requestReport.GetResponse();
+                respose = (HttpWebResponse)requestReport.GetResponse();
                 Stream stream = respose.GetResponseStream();
                 Encoding encode = Encoding.GetEncoding("utf-8");
                 StreamReader streamReader = new StreamReader(stream, encode);
@@ -72,6 +74,9 @@ namespace Quarono.Lib
                 string strPostProc = sProcLogPost(vPost);
                 string s = string.Format("UrlPost: Url='{0}*{1}', ERRMSG='{2}'", vUrl, strPostProc, xpt.Message);
                 ThisAddIn.g_log.Printf(true, s);
+                // What a failed write or read left open is let go of.
+                respose?.Close();
+                requestReport?.Abort();
                 return "*1001\n" + s;
             }
         }

@@ -2,6 +2,7 @@ using Microsoft.Office.Interop.Outlook;
 using Microsoft.Web.WebView2.WinForms;
 using Quarono.XLib;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -171,8 +172,8 @@ namespace Quarono.UI
                     return -1;
                 }
 
-                oFW.WriteLine(szStr);
-                oFW.Close();
+                try { oFW.WriteLine(szStr); }
+                finally { oFW.Close(); }
                 return 0;
             }
             catch (Exception e)
@@ -180,7 +181,7 @@ namespace Quarono.UI
                 ThisAddIn.g_log.Printf(true, string.Format("nSaveContactList: ERRMSG='{0}'", e.Message));
             }
 
-            return 0;
+            return -1;
         }
         private static bool IsContactListName(string n)
         {
@@ -207,9 +208,10 @@ namespace Quarono.UI
 
                     //------------------------------------------
                     StreamReader oSRAB = new StreamReader(szFile);
-                    var szDataABD = oSRAB.ReadLine();
+                    string szDataABD;
+                    try { szDataABD = oSRAB.ReadLine(); }
+                    finally { oSRAB.Close(); }
                     if (szDataABD == "null") szDataABD = "[]";
-                    oSRAB.Close();
 
                     DateTime lwT = File.GetLastWriteTime(szFile);
                     TimeSpan tSr = DateTime.Now - lwT;
@@ -225,8 +227,8 @@ namespace Quarono.UI
                 var szData = "[]";
                 var szDataW = "[]";
                 StreamReader oSR = new StreamReader(szFile);
-                szDataW = oSR.ReadLine();
-                oSR.Close();
+                try { szDataW = oSR.ReadLine(); }
+                finally { oSR.Close(); }
                 int n2 = szDataW.IndexOf(',');
                 string szIfW = szDataW.Substring(0, n2);
                 szDataW = szDataW.Substring(n2 + 1);
@@ -238,8 +240,8 @@ namespace Quarono.UI
                 }
 
                 StreamReader oSR2 = new StreamReader(szFile);
-                szData = oSR2.ReadLine();
-                oSR2.Close();
+                try { szData = oSR2.ReadLine(); }
+                finally { oSR2.Close(); }
                 return string.Format("{{\"r\":16,\"iW\":{0},\"dataW\":{1},\"data\":{2}}}", szIfW, szDataW, szData);
             }
             catch (Exception e)
@@ -360,7 +362,7 @@ ExitLabel:
                 {
                     runab.mz_result = 2;
                 }
-                rsl = "{\"aRet\":0,\"rslt\":" + runab.mz_result + ",\"trun\":" + TRUN + ",\"tchked\":" + TCHKED + "}";
+                rsl = "{\"aRet\":0,\"rslt\":" + runab.mz_result + ",\"trun\":" + TRUN.ToString(CultureInfo.InvariantCulture) + ",\"tchked\":" + TCHKED + "}";
             }
 
             runab.zRmRef();

@@ -37,7 +37,7 @@ namespace Quarono.UI
 		{
 			ThisAddIn.g_log.Printf(true, "//260330");
 			
-			string aa = "("+vI+",\"{\\\"r\\\":,0}\")";
+			string aa = "("+vI+",\"{\\\"r\\\":0}\")";
 			await mWV2.ExecuteScriptAsync("zRetNative"+aa);
 			Console.WriteLine(vI);
 		}
@@ -67,7 +67,7 @@ namespace Quarono.UI
 			{
 				urlApi = "http://" + site + "/cgi-bin/cgi_api";
 			}
-			string post = "API_NAME=Core.Login&user_id=" + name + "&password=" + data;
+			string post = "API_NAME=Core.Login&user_id=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(data);
 			Thread t1 = new Thread(new ThreadStart(delegate { mForm.tInitSession( aR, urlApi, post); }));
 			t1.Start();
 		}

@@ -121,7 +121,7 @@ namespace Quarono.UI
             return fpath;
         }
         /// <summary>
-        /// Writes the list text as one line, replacing the file. Returns 0 on success and also
+        /// Writes the list text as one line, replacing the file. Returns 0 on success and -1
         /// after a caught error.
         /// </summary>
         public int nSaveContactList(string n, string v)
@@ -136,15 +136,15 @@ namespace Quarono.UI
                     ThisAddIn.g_log.Printf(true, string.Format("nSaveContactList: FAILED='{0}'", fpath));
                     return -1;
                 }
-                sw.WriteLine(v);
-                sw.Close();
+                try { sw.WriteLine(v); }
+                finally { sw.Close(); }
                 return 0;
             }
             catch (System.Exception e)
             {
                 ThisAddIn.g_log.Printf(true, string.Format("nSaveContactList: ERRMSG='{0}'", e.Message));
             }
-            return 0;
+            return -1;
         }
         /// <summary>
         /// Updates only the file's write time so the cached list counts as fresh again; v is only

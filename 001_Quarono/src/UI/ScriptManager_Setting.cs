@@ -89,6 +89,7 @@ namespace Quarono.UI
         {
             UViewTextFile x = new UViewTextFile(Log.g_szLogFName);
             x.ShowDialog();
+            x.Dispose();
             return 0;
         }
     }

@@ -40,7 +40,9 @@ namespace Quarono.UI
 					s = s.Substring(0, 65500) + ".....";
 				}
 				uTxtContent.Text = s;
-			} catch (Exception) {
+			} catch (Exception x) {
+				// The view says why the log can't be shown.
+				uSts.Text = m_path + ": " + x.Message;
 			}
 		}
 

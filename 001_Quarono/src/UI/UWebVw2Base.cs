@@ -101,7 +101,7 @@ namespace Quarono.UI
 					JM2KRet_Err R = new JM2KRet_Err();
 					string[] arr = retUrlPostResp.Split('\n');
 					int iErr;
-					if( retUrlPostResp[0] == '*' && arr.Length==2 && int.TryParse(arr[0].Substring(1), out iErr))
+					if( retUrlPostResp.StartsWith("*") && arr.Length==2 && int.TryParse(arr[0].Substring(1), out iErr))
 					{
 						R.jR     = 11;
 						R.Msg  = arr[1];
