@@ -27,8 +27,8 @@ namespace Quarono.UI
 				{
 					var fs = new FileStream(m_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 					StreamReader sr = new StreamReader(fs, Encoding.UTF8);
-					s  = sr.ReadToEnd();
-					fs.Close();
+					try { s  = sr.ReadToEnd(); }
+					finally { fs.Close(); }
 				}
 				else
 				{
