@@ -33,7 +33,7 @@ namespace Quarono
             // question dialog comes first, and its answer does not stop the manual form.
             if (!g_bSuccess && ((int)g_nMode.MANUAL == ((int)g_nMode.MANUAL & nMode)))
             {
-                From_Question fq = new From_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("MSG_WARN_SETTING"));
+                Form_Question fq = new Form_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("MSG_WARN_SETTING"));
                 fq.ShowDialog();
                 szCookie = string.Empty;
                 szCrumb = string.Empty;

@@ -262,7 +262,7 @@ namespace Quarono
                 // flag, RunWorkerCompleted swaps Cancel for Done, and the user closes from there.
                 e.Cancel = true;
 
-                From_Question question = new From_Question(2, this);
+                Form_Question question = new Form_Question(2, this);
                 question.ShowDialog();
                 // g_bStop is set by the question dialog through IsStopOWSync while ShowDialog
                 // blocks.

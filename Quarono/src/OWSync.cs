@@ -446,7 +446,7 @@ namespace Quarono
                     // popup
                     if ((nFlags & (int)g_nFlags.OWS_AUTO) == 0)
                     {
-                        From_Question f = new From_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("FORM_OWS_MSG_ERR_SER"));
+                        Form_Question f = new Form_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("FORM_OWS_MSG_ERR_SER"));
                         f.ShowDialog();
                     }
                     bChanged = false;
@@ -484,7 +484,7 @@ namespace Quarono
                     if ((nFlags & (int)g_nFlags.OWS_AUTO) == 0)
                     {
                         // popup
-                        From_Question f2 = new From_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("OWS_NO_CHANGED"));
+                        Form_Question f2 = new Form_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("OWS_NO_CHANGED"));
                         f2.ShowDialog();
                     }
                 }
@@ -504,7 +504,7 @@ namespace Quarono
                     ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "runOWSync: get cookie failed.");
                     if ((nFlags & (int)g_nFlags.OWS_AUTO) == 0)
                     {
-                        From_Question f = new From_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("FORM_OWS_MSG_ERR_SER"));
+                        Form_Question f = new Form_Question(ThisAddIn.g_rm.GetString("FORM_Q_TITLE"), ThisAddIn.g_rm.GetString("FORM_OWS_MSG_ERR_SER"));
                         f.ShowDialog();
                     }
                 }

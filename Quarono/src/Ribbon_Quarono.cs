@@ -58,8 +58,8 @@ namespace Quarono
 
         private void Button_About_Click(object sender, RibbonControlEventArgs e)
         {
-            var formFrom_About = new Form_About();
-            formFrom_About.ShowDialog();
+            var formAbout = new Form_About();
+            formAbout.ShowDialog();
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace Quarono
 {
-    public partial class From_Question : Form
+    public partial class Form_Question : Form
     {
         /// <summary>
         /// 0 means "delete the log" and 2 "stop the sync"; Button_Yes acts on nothing else.
@@ -15,13 +15,13 @@ namespace Quarono
         /// InitializeComponent is never called here, so no controls exist; the form only logs and
         /// closes.
         /// </summary>
-        public From_Question()
+        public Form_Question()
         {
-            ThisAddIn.g_log.Printf(true, "From_Question: no arguments 'caller'.");
+            ThisAddIn.g_log.Printf(true, "Form_Question: no arguments 'caller'.");
             Close();
         }
 
-        public From_Question(int caller)
+        public Form_Question(int caller)
         {
             InitializeComponent();
             nCaller = caller;
@@ -32,7 +32,7 @@ namespace Quarono
             }
             else
             {
-                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                ThisAddIn.g_log.Printf(true, string.Format("Form_Question: invalid caller '{0}'.", caller));
                 Close();
             }
         }
@@ -41,7 +41,7 @@ namespace Quarono
         /// Message-only variant: Yes and No are hidden, so Done is the only button left to close
         /// it.
         /// </summary>
-        public From_Question(string szTitle, string szMsg)
+        public Form_Question(string szTitle, string szMsg)
         {
             InitializeComponent();
             Button_Yes.Visible = false;
@@ -54,7 +54,7 @@ namespace Quarono
         /// <summary>
         /// Question variant: Done is hidden, so the dialog ends through Yes or No.
         /// </summary>
-        public From_Question(int caller, UI.USetting form_setting)       // for setting form
+        public Form_Question(int caller, UI.USetting form_setting)       // for setting form
         {
             InitializeComponent();
 
@@ -68,7 +68,7 @@ namespace Quarono
             }
             else
             {
-                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                ThisAddIn.g_log.Printf(true, string.Format("Form_Question: invalid caller '{0}'.", caller));
                 Close();
             }
         }
@@ -76,7 +76,7 @@ namespace Quarono
         /// <summary>
         /// Question variant for the sync form: Yes tells it to stop.
         /// </summary>
-        public From_Question(int caller, Form_OWSync form_owsync)
+        public Form_Question(int caller, Form_OWSync form_owsync)
         {
             InitializeComponent();
 
@@ -91,7 +91,7 @@ namespace Quarono
             }
             else
             {
-                ThisAddIn.g_log.Printf(true, string.Format("From_Question: invalid caller '{0}'.", caller));
+                ThisAddIn.g_log.Printf(true, string.Format("Form_Question: invalid caller '{0}'.", caller));
                 Close();
             }
         }

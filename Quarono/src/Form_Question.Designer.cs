@@ -1,6 +1,6 @@
 namespace Quarono
 {
-    partial class From_Question
+    partial class Form_Question
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -17,7 +17,7 @@ namespace Quarono
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(From_Question));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form_Question));
             this.Button_No = new System.Windows.Forms.Button();
             this.Button_Yes = new System.Windows.Forms.Button();
             this.Label_Question = new System.Windows.Forms.Label();
@@ -52,7 +52,7 @@ namespace Quarono
             this.Button_Done.UseVisualStyleBackColor = true;
             this.Button_Done.Click += new System.EventHandler(this.Button_Done_Click);
             // 
-            // From_Question
+            // Form_Question
             // 
             this.AcceptButton = this.Button_Yes;
             resources.ApplyResources(this, "$this");
@@ -66,7 +66,7 @@ namespace Quarono
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "From_Question";
+            this.Name = "Form_Question";
             this.ResumeLayout(false);
             this.PerformLayout();
 
