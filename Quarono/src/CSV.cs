@@ -48,7 +48,7 @@ namespace Quarono
                 nRecNo++;
                 if (stBW != null)
                 {
-                    stBW.ReportProgress(3, new List<object>()
+                    stBW.ReportProgress((int)Constants.PROGRESS_MODE.SET_PROGRESS2, new List<object>()
                     {
                         pnProgress[0],
                         pnProgress[1],
@@ -179,7 +179,8 @@ namespace Quarono
                         }
                         else
                         {
-                            if (',' == g_pcData[i_walk])
+                            if (MPSR_CSV_SEPERATOR == g_pcData[i_walk])
+
                             {
                                 nTraces = 0;
 

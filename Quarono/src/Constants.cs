@@ -56,8 +56,9 @@ namespace Quarono
             { (int)NLibQuarono.S_ERRCODE.E_INET_HTTP_HEADER_FAILED, ThisAddIn.g_rm.GetString("ADB_ERRMSG_8") },
             { (int)NLibQuarono.S_ERRCODE.E_INET_HTTP_CONTENT_FAILED, ThisAddIn.g_rm.GetString("ADB_ERRMSG_9") },
             { (int)NLibQuarono.S_ERRCODE.E_INET_HTTP_PARAM_FAILED, ThisAddIn.g_rm.GetString("ADB_ERRMSG_10") },
-            { (int)NLibQuarono.S_ERRCODE.E_ADB_MURUNAREBA, ThisAddIn.g_rm.GetString("ADB_ERRMSG_11") },
-            { (int)NLibQuarono.S_ERRCODE.E_ADB_NANIJIRO, ThisAddIn.g_rm.GetString("ADB_ERRMSG_12") },
+            { (int)NLibQuarono.S_ERRCODE.E_ADB_CREATE_LOCAL_FAILED, ThisAddIn.g_rm.GetString("ADB_ERRMSG_11") },
+            { (int)NLibQuarono.S_ERRCODE.E_ADB_UPDATE_CONTACT_FAILED
+, ThisAddIn.g_rm.GetString("ADB_ERRMSG_12") },
             { (int)NLibQuarono.S_ERRCODE.E_ADB_SERIAL_ID, ThisAddIn.g_rm.GetString("ADB_ERRMSG_13") },
             { (int)NLibQuarono.S_ERRCODE.E_ADB_NOEXIST_ID, ThisAddIn.g_rm.GetString("ADB_ERRMSG_14") },
             { (int)NLibQuarono.S_ERRCODE.E_ADB_GROUP_EXIST, ThisAddIn.g_rm.GetString("ADB_ERRMSG_15") },
@@ -160,7 +161,6 @@ namespace Quarono
 
         /// <summary>
         /// Modes a sync worker reports through ReportProgress; Form_OWSync.UpdateUIProgress reads them.
-        /// CSV.CSV_Compose reports SET_PROGRESS2 as 3.
         /// </summary>
         public enum PROGRESS_MODE { SET_PROGRESS, M2O_SET_BAR_IMPORT, O2M_SET_BAR_FETCH, SET_PROGRESS2, SET_SUCCESS_ADB_MESSAGE, SET_SYNC_RESULT }
 
@@ -181,7 +181,8 @@ namespace NLibQuarono
         S_SUCCESS = 0,
         E_BAD_REQ = 1, E_AUTH_FAILED, E_INET_CONN_FAILED, E_INET_SEND_FAILED, E_INET_RECV_FAILED,
         E_INET_RECV_TIMEOUT, E_INET_HTTP_STATUS_FAILED, E_INET_HTTP_HEADER_FAILED, E_INET_HTTP_CONTENT_FAILED,
-        E_INET_HTTP_PARAM_FAILED, E_ADB_MURUNAREBA, E_ADB_NANIJIRO, E_ADB_SERIAL_ID, E_ADB_NOEXIST_ID,
+        E_INET_HTTP_PARAM_FAILED, E_ADB_CREATE_LOCAL_FAILED, E_ADB_UPDATE_CONTACT_FAILED
+, E_ADB_SERIAL_ID, E_ADB_NOEXIST_ID,
         E_ADB_GROUP_EXIST, E_ADB_GROUP_NOT_FOUND, E_CUT_NOT_FOUND, E_ADB_MAX_EXCEED,
         E_JSON_SERIALIZE = -1, E_JSGM_OUT_EDIT = -2, E_JSGM_OUT_EXIST = -3, E_JSGM_OUT_FIELD = -4, E_STRPTR_INVALID = -5
     }

@@ -108,12 +108,13 @@ namespace Quarono
 
 
             bool res = false;
-            // The second call, with mode 2, runs only when the first, with mode 1, fails. Both
-            // write into the same cookie and crumb fields.
-            res = Auth.GetM2KCookie(g_Account, 1, out g_szCookie, out g_szCrumb);
+            // The second call, with mode MANUAL, runs only when the first, with mode AUTO, fails.
+            // Both write into the same cookie and crumb fields.
+            res = Auth.GetM2KCookie(g_Account, (int)Auth.g_nMode.AUTO, out g_szCookie, out g_szCrumb);
             if (!res)
             {
-                res = Auth.GetM2KCookie(g_Account, 2, out g_szCookie, out g_szCrumb);
+                res = Auth.GetM2KCookie(g_Account, (int)Auth.g_nMode.MANUAL, out g_szCookie, out g_szCrumb);
+
             }
 
             if (!res)

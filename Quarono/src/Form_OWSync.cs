@@ -65,9 +65,9 @@ namespace Quarono
             InitializeComponent();
             FormClosing += new System.Windows.Forms.FormClosingEventHandler(Form_OWSync_FormClosing);
 
-            // Callers 1 and 3 run M2O and caller 2 runs O2M. Any other value closes the form
-            // before any worker is created.
-            if (caller == 1 || caller == 2 || caller == 3)
+            // Callers M2O and M2O_DELETE run M2O and caller O2M runs O2M. Any other value closes
+            // the form before any worker is created.
+            if (caller == (int)OWSync.g_nMode.M2O || caller == (int)OWSync.g_nMode.O2M || caller == (int)OWSync.g_nMode.M2O_DELETE)
             {
                 g_nCaller = caller;
             }
@@ -84,7 +84,7 @@ namespace Quarono
             g_szCookie = szCookie;
             g_szCrumb = szCrumb;
 
-            if (g_nCaller == 1 || g_nCaller == 3)
+            if (g_nCaller == (int)OWSync.g_nMode.M2O || g_nCaller == (int)OWSync.g_nMode.M2O_DELETE)
             {
                 this.Icon = Quarono.Properties.Resources.ico04;
                 WebBrowser_Details.Visible = false;
@@ -103,7 +103,7 @@ namespace Quarono
                 }
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, String.Format("Form_OWSync: numChangedADB='{0}', numADB='{1}'", g_nTotal, g_nADBS));
             }
-            else if (g_nCaller == 2)
+            else if (g_nCaller == (int)OWSync.g_nMode.O2M)
             {
                 this.Icon = Quarono.Properties.Resources.ico03;
                 WebBrowser_Details.Visible = true;
@@ -133,7 +133,7 @@ namespace Quarono
             {
                 // Only a successful O2M run resizes the window. With details hidden, the form
                 // shrinks to fit and the details pane is capped at 410x155.
-                if (g_nCaller == 2 && (g_nTotal - g_nSuccess) <= 0)//O2M done window will change into small window when hide and larger when show
+                if (g_nCaller == (int)OWSync.g_nMode.O2M && (g_nTotal - g_nSuccess) <= 0)//O2M done window will change into small window when hide and larger when show
                 {
                     Panel_Details.MaximumSize = new Size(410, 155);
                     this.MinimumSize = new Size(0, 0);
@@ -152,7 +152,7 @@ namespace Quarono
                 Panel_Line.Visible = false;
                 Label_Info.Text = ThisAddIn.g_rm.GetString("FORM_OWS_HIDE_INFO"); //"隱藏更多資訊";
                 PictureBox_Info.Image = Resources.icon09;
-                if (g_nCaller == 2 && (g_nTotal - g_nSuccess) <= 0)
+                if (g_nCaller == (int)OWSync.g_nMode.O2M && (g_nTotal - g_nSuccess) <= 0)
                 {
                     // Showing the details again removes the cap and makes the form resizable with
                     // a 452x344 minimum, so the result page has room.
@@ -172,7 +172,7 @@ namespace Quarono
             // Workers write straight to controls as well as through ReportProgress, and this
             // setting stops WinForms from throwing on those calls.
             Control.CheckForIllegalCrossThreadCalls = false;
-            if (g_nCaller == 1 || g_nCaller == 3)
+            if (g_nCaller == (int)OWSync.g_nMode.M2O || g_nCaller == (int)OWSync.g_nMode.M2O_DELETE)
             {
                 ThisAddIn.g_log.Printf(true, "Form_OWSync_Load: init BW OWSync M2O.");
                 g_OWSync = new BackgroundWorker();
@@ -182,7 +182,7 @@ namespace Quarono
                 g_OWSync.ProgressChanged += new ProgressChangedEventHandler(g_OWSyncM2O_ProgressChanged);
                 g_OWSync.RunWorkerCompleted += new RunWorkerCompletedEventHandler(g_OWSyncM2O_RunWorkerCompleted);
             }
-            else if (g_nCaller == 2)
+            else if (g_nCaller == (int)OWSync.g_nMode.O2M)
             {
                 ThisAddIn.g_log.Printf(true, "Form_OWSync_Load: init BW OWSync O2M.");
 
@@ -358,7 +358,7 @@ namespace Quarono
                 {
                     szM2KExportAddress = OWSync.getAdbExportUrl(g_Account, stADB);
                     ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncM2O_DoWork: before ComtactsExport, url='{0}', cookie='{1}'", szM2KExportAddress, MaskSecret(g_szCookie)));
-                    bStatus = HWR.ContactsExport(g_OWSync, szM2KExportAddress, "key", g_szCookie, out szHTTPData, out nHTTPDataLen);
+                    bStatus = HWR.ContactsExport(g_OWSync, szM2KExportAddress, Constants.KEY, g_szCookie, out szHTTPData, out nHTTPDataLen);
                     // The export call can report success while the body is an error page. The
                     // content type is inspected so that a missing export directory is treated as a
                     // failure.
@@ -411,11 +411,12 @@ namespace Quarono
                 if (nHTTPDataLen == 0 && (szADBType.Equals("2")))
                 {
                     int                 nADBStatus = 0;
-                    szMDSUrl = g_Account.GetSSL() ? "https://" : "http://";
+                    szMDSUrl = g_Account.GetSSL() ? Constants.HTTPS : Constants.HTTP;
                     // This asks for page 1 with page size 1, which is enough to get a status
                     // without listing contacts. The ADB id is escaped because it goes into the
                     // query string.
-                    szMDSUrl += string.Format("{0}{1}?mode=ajax&pageno={2}&pagesize={3}&command={4}&workingabid={5}", g_Account.GetHost(), "/cgi-bin/adb2main_mds", 1, 1/*請求第一頁,請求頁面大小*/, "list", System.Uri.EscapeDataString(szADBId));/*workingabid*/
+                    szMDSUrl += string.Format("{0}{1}?mode=ajax&pageno={2}&pagesize={3}&command={4}&workingabid={5}", g_Account.GetHost(), Constants.CGI_ADB2MAIN_MDS_PATH, 1,
+ 1/*請求第一頁,請求頁面大小*/, "list", System.Uri.EscapeDataString(szADBId));/*workingabid*/
                     bool isbadadb = HWR.MDS_ADB_Status(szMDSUrl, g_szCookie, out nADBStatus);
                     if (isbadadb)
                     {
@@ -616,7 +617,7 @@ namespace Quarono
             ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncO2M_DoWork: status='{0}'", szBottomProg));
             szUrl = OWSync.getAdbImportUrl(g_Account);
             ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncO2M_DoWork: before ContactsImport, url='{0}', cookie='{1}', crumb='{2}', CSVContacts='{3}', workingdirid='{4}', truncate='{5}'", szUrl, MaskSecret(g_szCookie), MaskSecret(g_szCrumb), szComposeStatus, WorkingdirName, truncate));
-            bStatus = HWR.ContactsImport(g_OWSync, nProgressPercentage, szUrl, "key", g_szCookie, g_szCrumb, szComposeStatus, WorkingdirName, truncate, g_Account.GetM2kDirID(), out szImportResult);
+            bStatus = HWR.ContactsImport(g_OWSync, nProgressPercentage, szUrl, Constants.KEY, g_szCookie, g_szCrumb, szComposeStatus, WorkingdirName, truncate, g_Account.GetM2kDirID(), out szImportResult);
             ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncO2M_DoWork: after ContactsImport({0}), Result='{1}'", bStatus, szImportResult));
 
             if (g_OWSync.CancellationPending)
@@ -761,7 +762,7 @@ namespace Quarono
                 {
                     string baseurl = string.Empty;
                     string szHtmlmod = string.Empty;
-                    baseurl = g_Account.GetSSL() ? "https://" : "http://";
+                    baseurl = g_Account.GetSSL() ? Constants.HTTPS : Constants.HTTP;
                     baseurl += g_Account.GetHost();
 
                     // A base tag with target _blank is injected so the relative links in the
@@ -1037,7 +1038,7 @@ namespace Quarono
             Label_TopText.Text = ThisAddIn.g_rm.GetString("FORM_OWS_END");
             string szBottomProg = "";
 
-            if (g_nCaller == 1 || g_nCaller == 3)//M2O or Both only.
+            if (g_nCaller == (int)OWSync.g_nMode.M2O || g_nCaller == (int)OWSync.g_nMode.M2O_DELETE)
             {
                 Panel_Res.Visible = true;
 
@@ -1056,7 +1057,7 @@ namespace Quarono
                 }
                 szBottomProg += "。";
             }
-            else if (g_nCaller == 2)
+            else if (g_nCaller == (int)OWSync.g_nMode.O2M)
             {
                 Panel_Res.Visible = true;
                 if (g_nSuccess > 0)
@@ -1095,7 +1096,7 @@ namespace Quarono
             // that is now visible.
             UpdateUIEnd();
 
-            if (g_nCaller == 1 || g_nCaller == 3)
+            if (g_nCaller == (int)OWSync.g_nMode.M2O || g_nCaller == (int)OWSync.g_nMode.M2O_DELETE)
             {
                 for (int i = 0; i < g_nADBS; i++)
                 {
@@ -1109,7 +1110,7 @@ namespace Quarono
                     }
                 }
             }
-            else if (g_nCaller == 2)
+            else if (g_nCaller == (int)OWSync.g_nMode.O2M)
             {
                 UpdateUIProgress((int)Constants.PROGRESS_MODE.SET_SYNC_RESULT, new List<object> { ThisAddIn.g_rm.GetString("Outlook_ADBName"), szErrMsg, null });
             }

@@ -517,7 +517,7 @@ namespace Quarono
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(szUrl);
                 request.Timeout = TIMEOUT;
                 request.CookieContainer = new CookieContainer();
-                request.CookieContainer.Add(new Uri(szUrl), new Cookie("key", szCookie));
+                request.CookieContainer.Add(new Uri(szUrl), new Cookie(Constants.KEY, szCookie));
                 request.Method = "GET";
 
                 response = (HttpWebResponse)request.GetResponse();
@@ -605,7 +605,8 @@ namespace Quarono
             nErrorMsg = 0;
             string szResponse;
 
-            bool bRet = GetResponseString(szUrl, "key", szCookie, out szResponse);
+            bool bRet = GetResponseString(szUrl, Constants.KEY, szCookie, out szResponse)
+;
 
             if (bRet)
             {

@@ -104,26 +104,26 @@ namespace Quarono
 
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("getAdbExportUrl: id='{0}', type='{1}', name='{2}'", szADBid, szADBtype, szADBname));
 
-            szURI = stAccount.GetSSL() ? "https://" : "http://";
+            szURI = stAccount.GetSSL() ? Constants.HTTPS : Constants.HTTP;
             // Type "2" books use the mds export path with workingdirid "/". All other types use
             // the plain path with an empty workingdirid.
             if (szADBtype.Equals("2"))
             {
                 szURI += string.Format("{0}{1}?{2}&{3}={4}&{5}={6}",
                     stAccount.GetHost(),
-                    "/cgi-bin/adb2export_mds/M2KV40/Quarono.csv",
-                    "file=M2KV40%2FQuarono.csv&FormatCharset=utf-8&command=list&type=M2KV40",
-                    "workingdirid", Uri.EscapeDataString("/"),
-                    "workingabid", Uri.EscapeDataString(szADBid));
+                    Constants.CGI_ADB2EXPORT_MDS_PATH,
+                    Constants.CGI_ADB2EXPORT_GET,
+                    Constants.WORKINGDIRID, Uri.EscapeDataString(Constants.ROOT_DIRID_MDS),
+                    Constants.WORKINGABID, Uri.EscapeDataString(szADBid));
             }
             else
             {
                 szURI += string.Format("{0}{1}?{2}&{3}={4}&{5}={6}",
                     stAccount.GetHost(),
-                    "/cgi-bin/adb2export/M2KV40/Quarono.csv",
-                    "file=M2KV40%2FQuarono.csv&FormatCharset=utf-8&command=list&type=M2KV40",
-                    "workingdirid", Uri.EscapeDataString(""),
-                    "workingabid", Uri.EscapeDataString(szADBid));
+                    Constants.CGI_ADB2EXPORT_PATH,
+                    Constants.CGI_ADB2EXPORT_GET,
+                    Constants.WORKINGDIRID, Uri.EscapeDataString(Constants.ROOT_DIRID),
+                    Constants.WORKINGABID, Uri.EscapeDataString(szADBid));
             }
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("getAdbExportUrl: url='{0}'", szURI));
 
@@ -153,8 +153,8 @@ namespace Quarono
         public static string getAdbImportUrl(Account stAccount)
         {
             string uri = null;
-            uri = stAccount.GetSSL() ? "https://" : "http://";
-            uri += stAccount.GetHost() + "/cgi-bin/adb2import";
+            uri = stAccount.GetSSL() ? Constants.HTTPS : Constants.HTTP;
+            uri += stAccount.GetHost() + Constants.CGI_ADB2IMPORT_PATH;
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("getAdbImportUrl: url='{0}'", uri));
 
             return uri;
@@ -191,7 +191,7 @@ namespace Quarono
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: start get adbinfo, id='{0}', type='{1}', name='{2}'", obj.getADBId(), obj.getADBType(), obj.getADBName()));
                 szADBUrl = getAdbInfoUrl(stAccount, obj);
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: before ComtactsExport, url='{0}'", szADBUrl));
-                bRet = HWR.ContactsExport(null, szADBUrl, "key", szCookie, out pContent, out nContentLength);
+                bRet = HWR.ContactsExport(null, szADBUrl, Constants.KEY, szCookie, out pContent, out nContentLength);
                 szOrigChkSum = obj.getOrigChkSum();
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: after ComtactsExport, ret='{0}'", bRet));
                 if (bRet)
@@ -207,7 +207,7 @@ namespace Quarono
                                 continue;
                             }
 
-                        case 1:
+                        case (int)HWR.ContentType.GETADBINFO_SUCCESS:
                             {
                                 JavaScriptSerializer json = new JavaScriptSerializer();
                                 string szJsonStr = Encoding.GetEncoding("UTF-8").GetString(pContent, 0, nContentLength);
@@ -230,7 +230,7 @@ namespace Quarono
                                 continue;
                             }
 
-                        case 2:
+                        case (int)HWR.ContentType.GETADBINFO_FAILED:
                             {
                                 obj.setNewChkSum(szOrigChkSum);
                                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: getAdbInfo failed, save old chksum='{0}'", szOrigChkSum));
@@ -240,7 +240,7 @@ namespace Quarono
                         // The content is hashed as a whole into lowercase hex. SHA-1 gives 20
                         // bytes, so the checksum is 40 characters. The export is kept on the book
                         // so the sync window can use it without fetching it again.
-                        case 4:
+                        case (int)HWR.ContentType.CONTACTS_SUCCESS:
                             {
                                 using (var sha = new SHA1CryptoServiceProvider())
                                 {
@@ -261,7 +261,7 @@ namespace Quarono
                                 continue;
                             }
 
-                        case 8:
+                        case (int)HWR.ContentType.CONTACTS_FAILED:
                             {
                                 obj.setNewChkSum(szOrigChkSum);
                                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: contacts export failed, save old chksum='{0}'", szOrigChkSum));
@@ -417,10 +417,10 @@ namespace Quarono
                 }
 
                 // 2
-                bRet = Auth.GetM2KCookie(stAccount, 1/*WEBDAV*/, out szCookie, out szCrumb);
+                bRet = Auth.GetM2KCookie(stAccount, (int)Auth.g_nMode.AUTO, out szCookie, out szCrumb);
                 if (!bRet && (nFlags & (int)g_nFlags.OWS_AUTO) == 0)
                 {
-                    bRet = Auth.GetM2KCookie(stAccount, 2/*NORMAL*/, out szCookie, out szCrumb);
+                    bRet = Auth.GetM2KCookie(stAccount, (int)Auth.g_nMode.MANUAL, out szCookie, out szCrumb);
                 }
 
                 if (bRet) // succ.
@@ -493,7 +493,8 @@ namespace Quarono
             {
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "runOWSync: in o2m.");
                 // 1
-                bRet = Auth.GetM2KCookie(stAccount, 3/*OWSYNC_O2M*/, out szCookie, out szCrumb);
+                bRet = Auth.GetM2KCookie(stAccount, (int)(Auth.g_nMode.AUTO | Auth.g_nMode.MANUAL), out
+ szCookie, out szCrumb);
                 // 2
                 if (bRet)
                 {

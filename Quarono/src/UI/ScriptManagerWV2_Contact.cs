@@ -71,10 +71,11 @@ namespace Quarono.UI
 
             try
             {
-                int xRepTyp = 1;
-                if (jrv.RecipType == "To") xRepTyp = 1;
-                else if (jrv.RecipType == "CC") xRepTyp = 2;
-                else if (jrv.RecipType == "BCC") xRepTyp = 3;
+                int xRepTyp = (int)OlMailRecipientType.olTo;
+                if (jrv.RecipType == "To") xRepTyp = (int)OlMailRecipientType.olTo;
+                else if (jrv.RecipType == "CC") xRepTyp = (int)OlMailRecipientType.olCC;
+                else if (jrv.RecipType == "BCC") xRepTyp = (int)OlMailRecipientType.olBCC;
+
 
                 if (ThisAddIn.g_bDebugMode)
                 {

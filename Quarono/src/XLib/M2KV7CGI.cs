@@ -74,7 +74,8 @@ namespace Quarono.XLib
 	{
 		public static void sUrlAPI(out string oSite, out string oUrl, string vHost, bool vSSL)
 		{
-			string szUrl = vSSL ? @"https://" : @"http://";
+			string szUrl = vSSL ? Constants.HTTPS : Constants.HTTP;
+
 
 			szUrl += vHost;
 
@@ -88,7 +89,8 @@ namespace Quarono.XLib
 
 		public static string sLogin(string vHost, bool vSSL, string vA, string vP)
 		{
-			string szUrl = vSSL ? @"https://" : @"http://";
+			string szUrl = vSSL ? Constants.HTTPS : Constants.HTTP;
+
 			string wPost;
 			// Only the template is logged, so the account and password never reach the log.
 			string wStep = "*API_NAME=Core.Login&user_id={0}&password={1}";
