@@ -51,14 +51,14 @@ namespace Quarono
 
         private static void GetM2KCookieAuto()
         {
-            string szHost = null;
+            string szStatus = null;
             string szLoginUrl = null;
             string szLoginHost = null;
             string szName = null;
             string szData = null;
             bool bSuccess = false;
             CookieCollection ccCC = null;
-            string szCookieStr = null;
+            string szPostData = null;
             string szCookieValue = null;
             string szCrumb = null;
 
@@ -78,14 +78,14 @@ namespace Quarono
                 szLoginUrl += Constants.CGI_OPTION_PATH;
                 // Both values are URL-escaped so that '&' or '=' in a name or password cannot
                 // break the form body.
-                szCookieStr = string.Format("{0}={1}&{2}={3}&lang=tw",
+                szPostData = string.Format("{0}={1}&{2}={3}&lang=tw",
                         Constants.USERID, Uri.EscapeDataString(szName), Constants.PASSWD, Uri.EscapeDataString(szData));
-                if (HWR.GetCookiesCrumb(szLoginUrl, szCookieStr, out ccCC, out szHost, out szCrumb))
+                if (HWR.GetCookiesCrumb(szLoginUrl, szPostData, out ccCC, out szStatus, out szCrumb))
                 {
                     // The crumb is stored even when the cookie lookup below fails.
                     SetCrumb(szCrumb);
-                    // The cookie is looked up under the same host the request went to, by the name
-                    // in Constants.KEY.
+                    // The cookie is found by its name, Constants.KEY; the host is passed only for
+                    // the log.
                     if ((bSuccess = HWR.GetCookieByKey(ccCC, szLoginHost, Constants.KEY, out szCookieValue)))
                     {
                         ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "GetM2KCookieAuto: get cookie and crumb.");

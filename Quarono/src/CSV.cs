@@ -180,7 +180,6 @@ namespace Quarono
                         else
                         {
                             if (MPSR_CSV_SEPERATOR == g_pcData[i_walk])
-
                             {
                                 nTraces = 0;
 

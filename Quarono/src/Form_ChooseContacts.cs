@@ -114,7 +114,6 @@ namespace Quarono
             if (!res)
             {
                 res = Auth.GetM2KCookie(g_Account, (int)Auth.g_nMode.MANUAL, out g_szCookie, out g_szCrumb);
-
             }
 
             if (!res)

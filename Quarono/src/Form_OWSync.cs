@@ -225,7 +225,7 @@ namespace Quarono
             g_bClean = nClean;
         }
 
-        public void IsStopOWSync(bool bStop)
+        public void SetStopOWSync(bool bStop)
         {
             g_bStop = bStop;
         }
@@ -264,7 +264,7 @@ namespace Quarono
 
                 Form_Question question = new Form_Question(2, this);
                 question.ShowDialog();
-                // g_bStop is set by the question dialog through IsStopOWSync while ShowDialog
+                // g_bStop is set by the question dialog through SetStopOWSync while ShowDialog
                 // blocks.
                 if (g_bStop)
                 {
@@ -287,8 +287,8 @@ namespace Quarono
         {
             bool                            bStatus = false;
             string                          szM2KExportAddress = null;
-            string                          szM2KExportResult = null;
-            byte[]                          szHTTPData = null;
+            string                          szFolderName = null;
+            byte[]                          pbtHTTPData = null;
             int[]                           nProgressPercentage = new int[2] { 0, 10 };
             int                             ADBSize = 0, nADBNum = 0, nSucTotal=0, nFailTotal = 0, nHTTPDataLen = 0;
             int                             truncate = 0;
@@ -315,11 +315,11 @@ namespace Quarono
                 g_OWSync.ReportProgress((int)Constants.PROGRESS_MODE.SET_SUCCESS_ADB_MESSAGE, new List<object> { ThisAddIn.g_rm.GetString("FORM_OWS_ERR_SYS"), ThisAddIn.g_rm.GetString("FORM_OWS_ERR_FOLDER"), null });
                 return;
             }
-            // Each changed ADB gets an equal share of 45 points, done in integer division. With 4
-            // changed ADBs the step is 45 / 4 = 11, and the bar starts at 10 - 11 = -1, so the
-            // first step in the loop brings it to 10. With 50 or more changed ADBs the step is 0
-            // and the bar stays at 10.
-            nProgressPercentage[0] = (int)45 / (g_nTotal);
+            // The step is 45 / g_nTotal in integer division, and each changed ADB moves the bar two
+            // steps (fetch and import). With 4 changed ADBs the step is 45 / 4 = 11, and the bar
+            // starts at 10 - 11 = -1, so the first step in the loop brings it to 10. With 46 or more
+            // changed ADBs the step is 0 and the bar stays at 10.
+            nProgressPercentage[0] = 45 / g_nTotal;
             // This starts one step below the base so that the increment at the top of each loop
             // pass lands on the base for the first ADB.
             nProgressPercentage[1] -= nProgressPercentage[0];
@@ -353,16 +353,16 @@ namespace Quarono
 
                 // Contacts already fetched for this ADB are used as they are. Only when none are
                 // held is an HTTP export made.
-                szHTTPData = stADB.getContacts();
-                if (szHTTPData == null)
+                pbtHTTPData = stADB.getContacts();
+                if (pbtHTTPData == null)
                 {
                     szM2KExportAddress = OWSync.getAdbExportUrl(g_Account, stADB);
                     ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncM2O_DoWork: before ComtactsExport, url='{0}', cookie='{1}'", szM2KExportAddress, MaskSecret(g_szCookie)));
-                    bStatus = HWR.ContactsExport(g_OWSync, szM2KExportAddress, Constants.KEY, g_szCookie, out szHTTPData, out nHTTPDataLen);
+                    bStatus = HWR.ContactsExport(g_OWSync, szM2KExportAddress, Constants.KEY, g_szCookie, out pbtHTTPData, out nHTTPDataLen);
                     // The export call can report success while the body is an error page. The
                     // content type is inspected so that a missing export directory is treated as a
                     // failure.
-                    HWR.GetContentType(szHTTPData, nHTTPDataLen, out nErrorFlag);
+                    HWR.GetContentType(pbtHTTPData, nHTTPDataLen, out nErrorFlag);
                     if ((int)Constants.ERR.CE_M2K_EXPDIR_NOEXIST == nErrorFlag) bStatus = false; //處理匯出錯誤狀況
                 }
                 else
@@ -389,11 +389,11 @@ namespace Quarono
                 {
                     string sTransUTF8;
 
-                    if (szHTTPData != null)
+                    if (pbtHTTPData != null)
                     {
                         // The server's reply is shown in the failure message, decoded as UTF-8
                         // with trailing NUL padding removed.
-                        sTransUTF8 = (ThisAddIn.g_rm.GetString("FORM_OWS_FAIL_M2KEXP") + ":'") + System.Text.Encoding.UTF8.GetString(szHTTPData).TrimEnd('\0') + "'";
+                        sTransUTF8 = (ThisAddIn.g_rm.GetString("FORM_OWS_FAIL_M2KEXP") + ":'") + System.Text.Encoding.UTF8.GetString(pbtHTTPData).TrimEnd('\0') + "'";
                     }
                     else
                     {
@@ -415,10 +415,9 @@ namespace Quarono
                     // This asks for page 1 with page size 1, which is enough to get a status
                     // without listing contacts. The ADB id is escaped because it goes into the
                     // query string.
-                    szMDSUrl += string.Format("{0}{1}?mode=ajax&pageno={2}&pagesize={3}&command={4}&workingabid={5}", g_Account.GetHost(), Constants.CGI_ADB2MAIN_MDS_PATH, 1,
- 1/*請求第一頁,請求頁面大小*/, "list", System.Uri.EscapeDataString(szADBId));/*workingabid*/
-                    bool isbadadb = HWR.MDS_ADB_Status(szMDSUrl, g_szCookie, out nADBStatus);
-                    if (isbadadb)
+                    szMDSUrl += string.Format("{0}{1}?mode=ajax&pageno={2}&pagesize={3}&command={4}&workingabid={5}", g_Account.GetHost(), Constants.CGI_ADB2MAIN_MDS_PATH, 1, 1/*請求第一頁,請求頁面大小*/, "list", System.Uri.EscapeDataString(szADBId));/*workingabid*/
+                    bool bGotStatus = HWR.MDS_ADB_Status(szMDSUrl, g_szCookie, out nADBStatus);
+                    if (bGotStatus)
                     {
                         // A status of 0 falls through to import. Any other status must be a key of
                         // g_dicADB_ERRMSG, or the lookup throws.
@@ -455,14 +454,14 @@ namespace Quarono
                     g_OWSync.ReportProgress((int)Constants.PROGRESS_MODE.SET_PROGRESS, new List<object> { szTopProg, nProgressPercentage[1], szBottomProg });
                     ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncM2O_DoWork: status='{0}'", szBottomProg));
 
-                    szM2KExportResult = szADBName;
+                    szFolderName = szADBName;
 
-                    ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncM2O_DoWork: before ImportData2, workingdirname='{0}', Truncate='{1}', DataSize='{2}'", szM2KExportResult, truncate, nHTTPDataLen));
+                    ThisAddIn.g_log.Printf(g_Account.GetDebugMode(), String.Format("g_OWSyncM2O_DoWork: before ImportData2, workingdirname='{0}', Truncate='{1}', DataSize='{2}'", szFolderName, truncate, nHTTPDataLen));
                     bStatus = ContactsImportExport.ImportData2(
                         g_OWSync
-                        , szM2KExportResult
+                        , szFolderName
                         , truncate
-                        , szHTTPData
+                        , pbtHTTPData
                         , nHTTPDataLen
                         , g_Account.GetOWSyncMode()
                         , g_Account.GetImportFlag()
@@ -532,9 +531,9 @@ namespace Quarono
             string szImportResult = null;
             string szTopProg;
             string szBottomProg;
-            // Element 0 is the step size and element 1 is the current bar value. The array is
-            // passed by reference, so ExportData, CSV_Compose and ContactsImport can move the bar,
-            // and the steps here add to wherever those calls left it.
+            // Element 0 is the step size and element 1 is the current bar value. ExportData and
+            // CSV_Compose only read them, to move the bar within the next step through
+            // SET_PROGRESS2; the steps here add to element 1 itself.
             int[] nProgressPercentage = new int[2] { 30, 10 };
             List<string[]> listReturnResult = null;
             int truncate = 0;
@@ -1105,8 +1104,7 @@ namespace Quarono
                     {
                         szADBName = stADB.getADBName();
                         this.g_szSyncADBName = szADBName;
-                        List<object> dataList = new List<object> { szADBName, szErrMsg, null };
-                        UpdateUIProgress((int)Constants.PROGRESS_MODE.SET_SUCCESS_ADB_MESSAGE, dataList);
+                        UpdateUIProgress((int)Constants.PROGRESS_MODE.SET_SUCCESS_ADB_MESSAGE, new List<object> { szADBName, szErrMsg, null });
                     }
                 }
             }

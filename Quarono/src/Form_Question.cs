@@ -106,7 +106,7 @@ namespace Quarono
             }
             else if (2 == nCaller)
             {
-                g_form_owsync.IsStopOWSync(true);
+                g_form_owsync.SetStopOWSync(true);
             }
             Close();
         }

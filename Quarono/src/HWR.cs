@@ -45,7 +45,7 @@ namespace Quarono
         /// key "sid" it returns "abc". szHost is only logged. On no match it returns false and
         /// szCookie is null.
         /// </summary>
-        public static bool GetCookieByKey(CookieCollection outCookies, string szHost, string szKey, out string szCookie)
+        public static bool GetCookieByKey(CookieCollection cookies, string szHost, string szKey, out string szCookie)
         {
             bool bRet = false;
             string szCook = null;
@@ -53,7 +53,7 @@ namespace Quarono
 
             szCookie = null;
 
-            foreach (var oneCookie in outCookies)
+            foreach (var oneCookie in cookies)
             {
                 szCook = oneCookie.ToString();
                 // Only the part before '=' is logged, so cookie values stay out of the log.
@@ -246,8 +246,8 @@ namespace Quarono
 
                 response = (HttpWebResponse)request.GetResponse();
                 Stream receivedStream = response.GetResponseStream();
-                Encoding encodefing = Encoding.GetEncoding("utf-8");
-                StreamReader readStream = new StreamReader(receivedStream, encodefing);
+                Encoding encoding = Encoding.GetEncoding("utf-8");
+                StreamReader readStream = new StreamReader(receivedStream, encoding);
                 string receivedHtml = readStream.ReadToEnd();
                 // In debug mode the full response body is written to the log.
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("HWR-GetCookiesCrumb: response='{0}'", receivedHtml));
@@ -282,7 +282,7 @@ namespace Quarono
         /// return value.
         /// </summary>
         public static bool ContactsImport(BackgroundWorker stBW, int[] nProgress, string szUrl, string szKey, string szCookie, string szCrumb,
-            string szCSVContacts, string szWorkingdirid, int nTruncate, string szM2kAdbID, out string szResult)
+            string szCSVContacts, string szWorkingdirid, int nTruncate, string szM2kDirID, out string szResult)
         {
             bool bRet = false;
             HttpWebRequest request = null;
@@ -306,7 +306,7 @@ namespace Quarono
                     "{0}" + szEndLine + "--" + szBoundaryTimeStamp + "--" + szEndLine;
 
                 szPostData = "";
-                szPostData += String.Format(szStringFormat, "delentry", szM2kAdbID);
+                szPostData += String.Format(szStringFormat, "delentry", szM2kDirID);
                 szPostData += String.Format(szStringFormat, "mode", "ajax");
                 szPostData += String.Format(szStringFormat, "workingabid", String.Empty);
                 szPostData += String.Format(szStringFormat, "workingdirid", szWorkingdirid);
@@ -347,8 +347,8 @@ namespace Quarono
                 response = (HttpWebResponse)request.GetResponse();
 
                 Stream receivedStream = response.GetResponseStream();
-                Encoding encodefing = Encoding.GetEncoding(ThisAddIn.g_szUserCharset);
-                var reader = new StreamReader(receivedStream, encodefing);
+                Encoding encoding = Encoding.GetEncoding(ThisAddIn.g_szUserCharset);
+                var reader = new StreamReader(receivedStream, encoding);
 
                 szResult = reader.ReadToEnd();
                 reader.Close();
@@ -369,12 +369,12 @@ namespace Quarono
         }
 
         /// <summary>
-        /// 1 MiB read chunk (1,048,576 bytes). The initial capacity is 3 MiB, and s_FieldBufCheck
-        /// may raise g_nMaxFields for all later calls.
+        /// 1 MiB read chunk (1,048,576 bytes). The initial capacity is 3 MiB, and s_ContentBufCheck
+        /// may raise g_nContentBufSize for all later calls.
         /// </summary>
         static int BUF_SIZE = (1 << 20);
 
-        static int g_nMaxFields = (BUF_SIZE * 3);
+        static int g_nContentBufSize = (BUF_SIZE * 3);
 
         /// <summary>
         /// The order of checks matters: JSON means adbinfo success; then adbinfo failure texts;
@@ -443,7 +443,6 @@ namespace Quarono
             {
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
 
-                CookieCollection cookies = new CookieCollection();
                 request = (HttpWebRequest)WebRequest.Create(szUrl);
                 request.CookieContainer = new CookieContainer();
                 request.CookieContainer.Add(new Uri(szUrl), new Cookie(szKey, szCookie));
@@ -460,7 +459,7 @@ namespace Quarono
                 receivedStream = response.GetResponseStream();
                 int rlen = 0;
                 int idx = 0;
-                pbtContent = new byte[g_nMaxFields];
+                pbtContent = new byte[g_nContentBufSize];
 
                 while ((rlen = receivedStream.Read(pbtDataBuffer, 0, BUF_SIZE)) > 0)
                 {
@@ -468,7 +467,7 @@ namespace Quarono
 
                     // The buffer grows when the running total passes capacity. Bytes are copied
                     // only when the check returns 0.
-                    if (0 == s_FieldBufCheck(ref pbtContent, nDataSize))
+                    if (0 == s_ContentBufCheck(ref pbtContent, nDataSize))
                     {
                         Array.Copy(pbtDataBuffer, 0, pbtContent, idx, rlen);
                         idx = idx + rlen;
@@ -501,12 +500,12 @@ namespace Quarono
         /// Like ContactsExport, but the cookie name is always "key" and there is no cancel check.
         /// szStatus stays empty on success.
         /// </summary>
-        public static bool GetResponse(string szUrl, string szCookie, out string szStatus, out byte[] pbtCSVContacts, out int nDataSize)
+        public static bool GetResponse(string szUrl, string szCookie, out string szStatus, out byte[] pbtContent, out int nDataSize)
         {
             bool bRet = false;
             HttpWebResponse response = null;
             byte[] pbtDataBuffer = new byte[BUF_SIZE];
-            pbtCSVContacts = null;
+            pbtContent = null;
             nDataSize = 0;
             szStatus = string.Empty;
 
@@ -524,15 +523,15 @@ namespace Quarono
                 Stream receivedStream = response.GetResponseStream();
                 int rlen = 0;
                 int idx = 0;
-                pbtCSVContacts = new byte[g_nMaxFields];
+                pbtContent = new byte[g_nContentBufSize];
 
                 while ((rlen = receivedStream.Read(pbtDataBuffer, 0, BUF_SIZE)) > 0)
                 {
                     nDataSize += rlen;
 
-                    if (0 == s_FieldBufCheck(ref pbtCSVContacts, nDataSize))
+                    if (0 == s_ContentBufCheck(ref pbtContent, nDataSize))
                     {
-                        Array.Copy(pbtDataBuffer, 0, pbtCSVContacts, idx, rlen);
+                        Array.Copy(pbtDataBuffer, 0, pbtContent, idx, rlen);
                         idx = idx + rlen;
                     }
 
@@ -560,7 +559,6 @@ namespace Quarono
             bool bRet = false;
             HttpWebRequest request = null;
             HttpWebResponse response = null;
-            byte[] pbtDataBuffer = new byte[BUF_SIZE];
             szResponse = string.Empty;
 
             try
@@ -605,8 +603,7 @@ namespace Quarono
             nErrorMsg = 0;
             string szResponse;
 
-            bool bRet = GetResponseString(szUrl, Constants.KEY, szCookie, out szResponse)
-;
+            bool bRet = GetResponseString(szUrl, Constants.KEY, szCookie, out szResponse);
 
             if (bRet)
             {
@@ -623,36 +620,36 @@ namespace Quarono
         }
 
         /// <summary>
-        /// Returns -51 for a size of zero or less, and 0 when the size fits in g_nMaxFields.
+        /// Returns -51 for a size of zero or less, and 0 when the size fits in g_nContentBufSize.
         /// Otherwise capacity grows by 1.5x until it covers the need: for 5,000,000 it goes
         /// 3,145,728 → 4,718,592 → 7,077,888. Array.Resize keeps the bytes already copied.
         /// </summary>
-        private static int s_FieldBufCheck(ref byte[] pcContact, int nNeedFields)
+        private static int s_ContentBufCheck(ref byte[] pbtContent, int nNeedBytes)
         {
             int i;
 
-            if (0 >= nNeedFields)
+            if (0 >= nNeedBytes)
             {
                 return (-51);   // internal error
             }
-            else if (nNeedFields <= g_nMaxFields)
+            else if (nNeedBytes <= g_nContentBufSize)
             {
                 return 0;
             }
 
-            for (i = g_nMaxFields; i < nNeedFields; i = (int)(i * 1.5))
+            for (i = g_nContentBufSize; i < nNeedBytes; i = (int)(i * 1.5))
             {
             }
-            Array.Resize(ref pcContact, i);
+            Array.Resize(ref pbtContent, i);
 
-            if (null == pcContact)
+            if (null == pbtContent)
             {
                 return (-52);
             }
             else
             {
                 // Global update: later calls start with buffers of this larger size.
-                g_nMaxFields = i;
+                g_nContentBufSize = i;
             }
 
             return 0;

@@ -161,9 +161,10 @@ namespace Quarono
         }
 
         /// <summary>
-        /// Runs one request per book and fills in each book's new checksum. Every failure path
-        /// copies the stored checksum across, so a book that could not be read never shows up as
-        /// changed. Always returns true once the parameters pass the check.
+        /// Runs one request per book and fills in each book's new checksum. A failed request and
+        /// the failure content types copy the stored checksum across; a reply GetContentType does
+        /// not recognise leaves the new checksum empty, so a book with a stored checksum then shows
+        /// up as changed. Always returns true once the parameters pass the check.
         /// </summary>
         private static bool GetM2kFSChkSum(Account stAccount, string szCookie, string szCrumb, ref List<ADB> stListADBS)
         {
@@ -334,8 +335,8 @@ namespace Quarono
 
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "Sync_M2O: start owsync m2o.");
 
-            Form_InfoM2O frm_OWSync_M2O = new Form_InfoM2O(stListADBS);
-            frm_OWSync_M2O.ShowDialog();
+            Form_InfoM2O frm_InfoM2O = new Form_InfoM2O(stListADBS);
+            frm_InfoM2O.ShowDialog();
             if (ThisAddIn.g_bDoSync)
             {
                 // The sync window is shown modeless and gets the books with their new checksums
@@ -367,8 +368,8 @@ namespace Quarono
 
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "Sync_O2M: start owsync o2m.");
 
-            Form_InfoO2M frm_OWSync_M2O = new Form_InfoO2M();
-            frm_OWSync_M2O.ShowDialog();
+            Form_InfoO2M frm_InfoO2M = new Form_InfoO2M();
+            frm_InfoO2M.ShowDialog();
             if (ThisAddIn.g_bDoSync)
             {
                 // No book list is passed in this direction.
@@ -394,7 +395,7 @@ namespace Quarono
             int nSyncMode = 0;
             bool bChanged = false;
             List<ADB> stListADBS = new List<ADB>();
-            bool bNewZip = false;
+            bool bADBSParsed = false;
 
             ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("runOWSync: start sync, nFlags='{0}'", nFlags));
 
@@ -409,8 +410,8 @@ namespace Quarono
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "runOWSync: in m2o.");
 
                 // 1
-                bNewZip = ADBS_Str2Obj(stAccount, ref stListADBS);
-                if (!bNewZip)
+                bADBSParsed = ADBS_Str2Obj(stAccount, ref stListADBS);
+                if (!bADBSParsed)
                 {
                     ThisAddIn.g_log.Printf(true, "runOWSync: string to ADB failed.");
                     return;
@@ -493,8 +494,7 @@ namespace Quarono
             {
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, "runOWSync: in o2m.");
                 // 1
-                bRet = Auth.GetM2KCookie(stAccount, (int)(Auth.g_nMode.AUTO | Auth.g_nMode.MANUAL), out
- szCookie, out szCrumb);
+                bRet = Auth.GetM2KCookie(stAccount, (int)(Auth.g_nMode.AUTO | Auth.g_nMode.MANUAL), out szCookie, out szCrumb);
                 // 2
                 if (bRet)
                 {

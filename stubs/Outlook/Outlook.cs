@@ -135,8 +135,7 @@ namespace OutlookStandIn
 
 		void ShowStore()
 		{
-			var types = new Dictionary<int, string> { { (int)OlMailRecipientType.olTo, "To" }, { (int)OlMailRecipientType.olCC, "CC" }, { (int)OlMailRecipientType.olBCC, "BCC" } }
-;
+			var types = new Dictionary<int, string> { { (int)OlMailRecipientType.olTo, "To" }, { (int)OlMailRecipientType.olCC, "CC" }, { (int)OlMailRecipientType.olBCC, "BCC" } };
 			m_mail.Text = "Subject: " + m_host.Mail.Subject + Environment.NewLine + string.Join(Environment.NewLine,
 				m_host.Mail.Recipients.Select(r => (types.ContainsKey(r.Type) ? types[r.Type] : r.Type.ToString()) + ": " + r.Name + " <" + r.Address + ">"));
 			m_contacts.Nodes.Clear();

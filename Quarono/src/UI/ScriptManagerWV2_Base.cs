@@ -74,7 +74,6 @@ namespace Quarono.UI
 
 		public void aUrlPost(string o, string u, string p)
 		{
-			Log result = ThisAddIn.g_log;
 			Thread thd = new Thread(new ThreadStart(delegate {
 				mForm.tUrlPost1(o,  u, p);
 			}));

@@ -76,7 +76,6 @@ namespace Quarono.UI
                 else if (jrv.RecipType == "CC") xRepTyp = (int)OlMailRecipientType.olCC;
                 else if (jrv.RecipType == "BCC") xRepTyp = (int)OlMailRecipientType.olBCC;
 
-
                 if (ThisAddIn.g_bDebugMode)
                 {
                     string szDebug = String.Format("Do_ContactsAdd: ParamN='{0},{1}'\n", xRepTyp, jrv.ToString());
@@ -380,7 +379,7 @@ ExitLabel:
             if (runab.mz_stat != 0)
             {
                 G.g_log.PrintD("@tBG:"+runab.tId+":LoadAB:tBgABPreLoad:BeenRunning:" + runab.mz_stat);
-                runab.zRmRef(); //rel: subm2k_session.m_runab_pool - addr
+                runab.zRmRef(); //rel: m2k_session.m_runab_pool - addr
                 return;
             }
             runab.mz_stat = 1; //变1时，不能释放，只能像下面这样注销 runab1。
@@ -496,16 +495,14 @@ Label_ErrOut:
                     var jga = m2k_session.jOutDirContactsA(iDir);
                     jrd.aRet = 0;
                     jrd.data = jga;
-                    string jget = Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
-                    return jget;
+                    return Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
                 }
             }
             catch (Exception e)
             {
                 jrd.aRet = -34;
                 jrd.data = e.ToString();
-                string jgef = Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
-                return jgef;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
             }
         }
         public string nContactSearch(string vQuery, int n)
@@ -523,7 +520,7 @@ Label_ErrOut:
                 {
                     int nRet;
                     //--------------
-                    nRet = m2k_session.startSearchUsr(vQuery); //do LoadZResultCT()
+                    nRet = m2k_session.startSearchUsr(vQuery);
                     if (nRet != 0)
                     {
                         jrd.aRet = nRet;
@@ -545,8 +542,7 @@ Label_ErrOut:
             {
                 jrd.aRet = -34;
                 jrd.data = e.ToString();
-                string jgef = Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
-                return jgef;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(jrd);
             }
         }
     }

@@ -23,8 +23,7 @@ namespace Quarono.UI
 			A.Dbg = mForm.m_Account.GetDebugMode();
 			A.Cal = mForm.m_Account.GetCalOn();
 			A.SSL = mForm.m_Account.GetSSL();
-			var B = Newtonsoft.Json.JsonConvert.SerializeObject(A);
-			return B;
+			return Newtonsoft.Json.JsonConvert.SerializeObject(A);
 		}
 		public int SaveSetting(string jstr)
 		{
@@ -36,18 +35,18 @@ namespace Quarono.UI
 			byte[] data2 = Crypt.Encrypt(M.Pwd);
 			string          url  = M.Srv;
 			bool            ssl  = M.SSL;
-			string          uid  = "";
+			string          udbhost = "";
 			int             lang = 0;
 			bool            dbgMode    = M.Dbg;
 			int             oWSyncMode = 0;
 			string          adbs       = "";
 			int             cal        = M.Cal;
 			string          toplevelfolder = "AVC";
-			bool            chksum         = false;
-			int             conns          = 20;
-			string          myname         = "";
-			string          fulladbname    = "";
-			int             modtime     = 0;
+			bool            bfulladbname   = false;
+			int             delaytime      = 20;
+			string          fschksum       = "";
+			string          dirid          = "";
+			int             importflag     = 0;
 			switch( cal)
 			{
 				case 0:
@@ -64,8 +63,8 @@ namespace Quarono.UI
 					ThisAddIn.g_log.Printf( ThisAddIn.g_bDebugMode, "Button_Done_Click: case default, do nothing");
 					break;
 			}
-			ThisAddIn.g_log.Printf( ThisAddIn.g_bDebugMode, string.Format("Button_Done_Click: new account, url='{0}', name='{1}', ssl='{2}', lang='{3}', debugmode='{4}', owsyncmode='{5}', adbs='{6}', cal='{7}', toplevelfolder='{8}', fulladbname='{9}', chksum='{10}'", url, name, ssl, lang, dbgMode, oWSyncMode, adbs, cal, toplevelfolder, fulladbname, chksum));
-			Account newAcc = new Account( url, uid, name2, data2, ssl, lang, dbgMode, oWSyncMode, adbs, cal, toplevelfolder, chksum, conns, myname, fulladbname, modtime);
+			ThisAddIn.g_log.Printf( ThisAddIn.g_bDebugMode, string.Format("Button_Done_Click: new account, url='{0}', name='{1}', ssl='{2}', lang='{3}', debugmode='{4}', owsyncmode='{5}', adbs='{6}', cal='{7}', toplevelfolder='{8}', fulladbname='{9}', chksum='{10}'", url, name, ssl, lang, dbgMode, oWSyncMode, adbs, cal, toplevelfolder, dirid, bfulladbname));
+			Account newAcc = new Account( url, udbhost, name2, data2, ssl, lang, dbgMode, oWSyncMode, adbs, cal, toplevelfolder, bfulladbname, delaytime, fschksum, dirid, importflag);
 			
 			ThisAddIn.g_log.Printf( ThisAddIn.g_bDebugMode, "Button_Done_Click: set account info");
 			Storage.SetAccountInfo(newAcc);

@@ -90,14 +90,13 @@ namespace Quarono.UI
         async void UContact_Load(object sender, EventArgs e)
         {
             ScriptManagerWV2_Base ms = new ScriptManagerWV2_Contact(this, uWV2);
-            string url = m_WebBaseDir2;
 
             await InitializeCoreWebView2Async(ms);
             // Needs CoreWebView2, which exists only after the await. DenyCors serves the files to
             // pages but refuses cross-origin fetches.
             uWV2.CoreWebView2.SetVirtualHostNameToFolderMapping(
                 "contacts.m2kplugin",
-                url,
+                m_WebBaseDir2,
                 Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.DenyCors);
 
             bWV2Init = true;

@@ -35,13 +35,11 @@ namespace Quarono.UI
         /// </summary>
         private void UWV2LoadCont()
         {
-            string url = m_WebBaseDir2;
-
             // Same folder as contacts under a different host name, so each window has its own
             // origin.
             uWV2.CoreWebView2.SetVirtualHostNameToFolderMapping(
                 "setting.m2kplugin",
-                url,
+                m_WebBaseDir2,
                 Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.DenyCors);
             // Resolves to U/Setting/Home.htm under m_WebBaseDir2.
             uWV2.Source = new Uri("http://setting.m2kplugin/U/Setting/Home.htm");

@@ -18,7 +18,7 @@ namespace Quarono.UI
 			Icon = Quarono.Properties.Resources.icon_setting;
 		}
 		
-		void UWV2LoadCont()
+		void LoadTextFile()
 		{
 			try {
 				ThisAddIn.g_log.Printf(true, "mShown");
@@ -52,7 +52,7 @@ namespace Quarono.UI
 		}
 		private void mU_Load(object sender, EventArgs e)
 		{
-			UWV2LoadCont();
+			LoadTextFile();
 		}
 		private void uBn1_Click(object sender, EventArgs e)
 		{

@@ -45,7 +45,7 @@ namespace Quarono.UI
 				m_runid = s_runid++;
 
 				m_g.Printf(true, "$"+m_runid.ToString()+":UBaseInit");
-				FormClosing += new FormClosingEventHandler(UWebBase_FormClosing);
+				FormClosing += new FormClosingEventHandler(UWebVw2Base_FormClosing);
 
 			} catch (Exception x) {
 				string ret = "*-34+\n" + x.ToString();
@@ -55,11 +55,11 @@ namespace Quarono.UI
 		}
 		protected async Task InitializeCoreWebView2Async( ScriptManagerWV2_Base vSM)
 		{
-			string browserExecutableFolder = Log.g_szLogFolder+"/Tmp";
+			string userDataFolder = Log.g_szLogFolder+"/Tmp";
 			CoreWebView2Environment env = (CoreWebView2Environment) G.g_wv2_env;
 			if( null == env )
 			{
-				env = await CoreWebView2Environment.CreateAsync(null, browserExecutableFolder);
+				env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
 				lock(m_g)
 				{
 					if( null == G.g_wv2_env ){
@@ -182,8 +182,8 @@ namespace Quarono.UI
 				
 			}else{
 				if(!ThisAddIn.g_bDebugMode) {
-					string mode = "*";
-						string resp = string.Format("UrlPost: Url='{0}*{1}', Resp=\n{2}\n", U, mode, jstr);
+					string strPostProc = "*";
+						string resp = string.Format("UrlPost: Url='{0}*{1}', Resp=\n{2}\n", U, strPostProc, jstr);
 					ThisAddIn.g_log.Printf(true, resp);
 				}
 				if( A.status.code == 65538 )
@@ -205,7 +205,7 @@ namespace Quarono.UI
 			
 		}
 	
-		private void UWebBase_FormClosing(object sender, FormClosingEventArgs e)
+		private void UWebVw2Base_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			m_g.Printf(true, "Closing0");
 			uWV2.CoreWebView2?.Stop();

@@ -76,7 +76,6 @@ namespace Quarono.XLib
 		{
 			string szUrl = vSSL ? Constants.HTTPS : Constants.HTTP;
 
-
 			szUrl += vHost;
 
 			oSite = szUrl;
@@ -90,7 +89,6 @@ namespace Quarono.XLib
 		public static string sLogin(string vHost, bool vSSL, string vA, string vP)
 		{
 			string szUrl = vSSL ? Constants.HTTPS : Constants.HTTP;
-
 			string wPost;
 			// Only the template is logged, so the account and password never reach the log.
 			string wStep = "*API_NAME=Core.Login&user_id={0}&password={1}";
