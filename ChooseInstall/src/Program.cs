@@ -16,7 +16,7 @@ namespace ChooseInstall {
         }
 
         static string installVersion = "";
-        static Dictionary<string, string> verions = new Dictionary<string, string>() {
+        static Dictionary<string, string> versionNames = new Dictionary<string, string>() {
             { "7.0", "Office 97" },
             {"8.0","Office 98" },
             {"9.0","Office 2000" },
@@ -78,7 +78,7 @@ namespace ChooseInstall {
                 }
                 // FirstOrDefault on the dictionary returns a default pair when the version is not
                 // listed, so the name prints as empty rather than throwing.
-                Console.Write("Get 64 bit outlook in {0}", verions.Where(x => x.Key == installVersion).FirstOrDefault().Value);
+                Console.Write("Get 64 bit outlook in {0}", versionNames.Where(x => x.Key == installVersion).FirstOrDefault().Value);
                 try {
                     Console.Write("Start:{0}\n", install_x64);
                     Process.Start(install_x64);
@@ -94,7 +94,7 @@ namespace ChooseInstall {
                     Console.ReadLine();
                     return;
                 }
-                Console.Write("Get 32 bit outlook in {0}", verions.Where(x => x.Key == installVersion).FirstOrDefault().Value);
+                Console.Write("Get 32 bit outlook in {0}", versionNames.Where(x => x.Key == installVersion).FirstOrDefault().Value);
                 try {
                     Console.Write("Start:{0}\n", install_x86);
                     Process.Start(install_x86);
@@ -109,15 +109,15 @@ namespace ChooseInstall {
         private static void cleanConf() {
             // The sync settings folder is removed with all its contents; the existence check
             // avoids an exception when it is already gone.
-            var path1 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\OutlookSync";
-            if (Directory.Exists(path1)) {
-                Directory.Delete(path1,true);
+            var settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\OutlookSync";
+            if (Directory.Exists(settingsFolder)) {
+                Directory.Delete(settingsFolder,true);
             }
             // Deleting the shortcut from the user's Startup folder stops the sync tool launching
             // at logon.
-            var path2 = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\OutlookCalendarSync.lnk";
-            if (File.Exists(path2)) {
-                File.Delete( path2 );
+            var startupShortcut = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\OutlookCalendarSync.lnk";
+            if (File.Exists(startupShortcut)) {
+                File.Delete( startupShortcut );
             }
         }
 

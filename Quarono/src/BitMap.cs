@@ -21,7 +21,7 @@ namespace Quarono
         public static int Clear(int nSource, int nBit)
         {
             // Clear(7, 2) returns 5.
-            return nSource = nSource & ~nBit;
+            return nSource & ~nBit;
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Quarono
                     {
                         pnProgress[0],
                         pnProgress[1],
-                        ((float)nRecNo / (float)nCnt)
+                        ((float)nRecNo / nCnt)
                     });
                 }
 

@@ -191,9 +191,9 @@ namespace Quarono
                         szchr = szchr.Substring(1);
                     }
                     if ('d' == c || 'D' == c) { szchr = szchr.Substring(1); }
-                    int intHex = Convert.ToInt32(szchr, nBase);
+                    int nCodePoint = Convert.ToInt32(szchr, nBase);
                     // Code points above 0xFFFF become a surrogate pair.
-                    szRes += char.ConvertFromUtf32(intHex);
+                    szRes += char.ConvertFromUtf32(nCodePoint);
                 }
                 catch (Exception e)
                 {

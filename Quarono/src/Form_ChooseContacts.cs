@@ -205,13 +205,13 @@ namespace Quarono
 
             List<string[]> lstInputADBS = new List<string[]>();
 
-            bool b;
+            bool bSaved;
 
             // The error path is taken both when the request failed and when no CDATA list was
             // parsed.
             if (!g_szStatus.Equals(string.Empty) || g_stM2KADBS == null)
             {
-                // hide text
+                // show the error in place of the wait image
                 PictureBox_Wait.Visible = false;
                 PictureBox_Error.Visible = true;
 
@@ -255,10 +255,10 @@ namespace Quarono
                     continue;
                 }
 
-                b = false;
+                bSaved = false;
 
                 string szADBName;
-                // For a non-zero type, the domain after the last '@' in the ID is appended. ID
+                // With the full-name setting and a non-zero type, the text after the first '@' in the ID is appended. ID
                 // "id@dom" with name "Staff" gives "Staff (dom)". A trailing '@' gives "(System)",
                 // and no '@' at all gives "()".
                 if (g_Account.GetFullADBName() && !List_M2KADB[1].Equals("0"))
@@ -283,7 +283,7 @@ namespace Quarono
                 if (!string.IsNullOrEmpty(szInputADBS))
                 {
 
-                    //Global Address Book ABID="" ABName=""change to DEFAULT_ABID DEFAULT_ABID
+                    //Global Address Book (empty ABID) is shown under g_szDefaultABID and g_szDefaultABName
                     if (List_M2KADB[0].Equals(string.Empty))
                     {
                         List_M2KADB[0] = g_szDefaultABID;
@@ -291,19 +291,19 @@ namespace Quarono
                     }
 
                     // Matching uses the ID only. The type and name in a saved entry are ignored.
-                    foreach (string[] lstColName in lstInputADBS)
+                    foreach (string[] lstInputADB in lstInputADBS)
                     {
-                        if (lstColName[0] == List_M2KADB[0])
+                        if (lstInputADB[0] == List_M2KADB[0])
                         {
                             CreateCheckbox(List_M2KADB[0], List_M2KADB[1], szADBName, true);
-                            b = true;
+                            bSaved = true;
                             break;
                         }
                     }
                 }
 
                 // Books that are not saved, and every book when nothing is saved, start unchecked.
-                if (!b)
+                if (!bSaved)
                 {
                     CreateCheckbox(List_M2KADB[0], List_M2KADB[1], szADBName, false);
                 }
@@ -317,7 +317,7 @@ namespace Quarono
             CheckBox stCheckBox = new CheckBox();
             Panel stPanel = new Panel();
 
-            int i;
+            int nWidth;
 
             // Both fields empty means the global book, which is shown under the default ID and
             // name.
@@ -367,14 +367,14 @@ namespace Quarono
 
             // Reads the auto-sized width first, then fixes the height and keeps that width. A
             // checkbox that measures 120 px sits in a panel 150 px wide and 26 px high.
-            i = stCheckBox.Width;
+            nWidth = stCheckBox.Width;
             stCheckBox.AutoSize = false;
             stCheckBox.Height = 26;
-            stCheckBox.Width = i;
+            stCheckBox.Width = nWidth;
             stCheckBox.CheckedChanged += stCheckBox_CheckedChanged;
 
             stPanel.Height = stCheckBox.Height;
-            stPanel.Width = i + 30;
+            stPanel.Width = nWidth + 30;
             stPanel.Click += stPanel_Click;
 
             // Adds a row only once the counter reaches the existing row count. RowCount is kept

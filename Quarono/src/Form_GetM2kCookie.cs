@@ -34,10 +34,10 @@ namespace Quarono
             ThisAddIn.g_log.Printf(true, string.Format("Form_GetM2kCookie: no parent form.")); Close();
         }
 
-        // Receive Account class instance from parent form's properties.
-        public Form_GetM2kCookie(Account stAccount, string myClass, string mySetCookie, string mySetCrumb)
+        // Receives the account, and the type and the names of its methods that take the cookie and the crumb.
+        public Form_GetM2kCookie(Account stAccount, string szTypeName, string szSetCookieMethod, string szSetCrumbMethod)
         {
-            if (stAccount == null || string.IsNullOrEmpty(myClass) || string.IsNullOrEmpty(mySetCookie) || string.IsNullOrEmpty(mySetCrumb))
+            if (stAccount == null || string.IsNullOrEmpty(szTypeName) || string.IsNullOrEmpty(szSetCookieMethod) || string.IsNullOrEmpty(szSetCrumbMethod))
             {
                 ThisAddIn.g_log.Printf(true, "Form_GetM2kCookie: error params.");
                 Close();
@@ -47,13 +47,13 @@ namespace Quarono
 
             g_Account = stAccount;
 
-            // Type.GetType must resolve myClass, and the type needs a public parameterless
+            // Type.GetType must resolve szTypeName, and the type needs a public parameterless
             // constructor. Both methods must be public and take one string argument. GetMethod
             // returns null for a missing name, and the failure then surfaces at Invoke.
-            Type t = Type.GetType(myClass);
+            Type t = Type.GetType(szTypeName);
             objClass = Activator.CreateInstance(t);
-            setCookieInfo = t.GetMethod(mySetCookie);
-            setCrumbInfo = t.GetMethod(mySetCrumb);
+            setCookieInfo = t.GetMethod(szSetCookieMethod);
+            setCrumbInfo = t.GetMethod(szSetCrumbMethod);
         }
 
         private void Form_GetM2kCookie_Load(object sender, EventArgs e)
@@ -107,7 +107,7 @@ namespace Quarono
         {
             WebBrowser2 w;
             Match cookieMatch, crumbMatch, charsetMatch;
-            string szSearchPat;
+            string szPageText;
 
             // Set only when the key cookie is found. A page without it leaves later loads free to
             // try again.
@@ -130,11 +130,11 @@ namespace Quarono
             // handler with the option URL.
             if (w != null && w.Url.AbsolutePath.Contains(CGI_OPTION))
             {
-                szSearchPat = w.DocumentText;
+                szPageText = w.DocumentText;
 
                 // Get user's charset
 
-                charsetMatch = Regex.Match(szSearchPat, ThisAddIn.g_szRegexGetCharset);
+                charsetMatch = Regex.Match(szPageText, ThisAddIn.g_szRegexGetCharset);
                 if (charsetMatch.Success)
                 {
                     ThisAddIn.g_szUserCharset = charsetMatch.Groups[1].Value;
@@ -147,7 +147,7 @@ namespace Quarono
 
                 // Get crumb
 
-                crumbMatch = Regex.Match(szSearchPat, ThisAddIn.g_szRegexGetCrumb);
+                crumbMatch = Regex.Match(szPageText, ThisAddIn.g_szRegexGetCrumb);
                 if (crumbMatch.Success)
                 {
                     object[] parametersArray2 = new object[] { crumbMatch.Groups[1].Value };
@@ -182,10 +182,10 @@ namespace Quarono
 
         private void webBrowser_NavigateError(object sender, WebBrowserNavigateErrorEventArgs e)
         {
-            WebBrowser_NavigateError(e.StatusCode);
+            ShowErrorPage(e.StatusCode);
         }
 
-        private void WebBrowser_NavigateError(int nStatus)
+        private void ShowErrorPage(int nStatus)
         {
             WebBrowser2 w = null;
             string szError = null;

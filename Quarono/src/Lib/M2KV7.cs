@@ -21,10 +21,10 @@ namespace Quarono.Lib
         /// </summary>
         public static string sLogin(string vHost, bool vSSL, string vA, string vP)
         {
-            string cgicmd = vSSL ? Constants.HTTPS : Constants.HTTP;
-            cgicmd += vHost + Constants.CGIAPI_PATH;
+            string url = vSSL ? Constants.HTTPS : Constants.HTTP;
+            url += vHost + Constants.CGIAPI_PATH;
             string postd = string.Format(Constants.CGICMD_LOGIN, Uri.EscapeDataString(vA), Uri.EscapeDataString(vP));
-            string rlt = WGet.sUrlPost(cgicmd, postd);
+            string rlt = WGet.sUrlPost(url, postd);
             if (!rlt.StartsWith("*"))
             {
                 JM2kRet_Login jret1 = null;
@@ -39,7 +39,7 @@ namespace Quarono.Lib
             if (!ThisAddIn.g_bDebugMode)
             {
                 string strPostProc = WGet.sProcLogPost(postd);
-                string s = string.Format("UrlPost: Url='{0}*{1}', Resp=\n{2}\n", cgicmd, strPostProc, rlt);
+                string s = string.Format("UrlPost: Url='{0}*{1}', Resp=\n{2}\n", url, strPostProc, rlt);
                 ThisAddIn.g_log.Printf(true, s);
             }
             return null;

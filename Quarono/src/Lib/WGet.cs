@@ -26,7 +26,7 @@ namespace Quarono.Lib
         {
             byte[] postd = null;
             HttpWebRequest requestReport = null;
-            HttpWebResponse respose = null;
+            HttpWebResponse response = null;
             // Sets the protocol for the whole process, not just this request.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
@@ -40,7 +40,7 @@ namespace Quarono.Lib
                 requestReport.Timeout = TIMEOUT;
                 requestReport.Method = "POST";   //@'GET'/'POST'
 
-                //設定回傳的緩衝
+                //設定送出資料的緩衝
                 requestReport.AllowWriteStreamBuffering = true;
 
                 //設定POST的編碼(UTF-8)與參數
@@ -52,10 +52,9 @@ namespace Quarono.Lib
                 sendPostdata.Close();
 
                 //取得回傳值
-                respose = (HttpWebResponse)requestReport.GetResponse();
-                Stream stream = respose.GetResponseStream();
-                Encoding encode = Encoding.GetEncoding("utf-8");
-                StreamReader streamReader = new StreamReader(stream, encode);
+                response = (HttpWebResponse)requestReport.GetResponse();
+                Stream stream = response.GetResponseStream();
+                StreamReader streamReader = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
                 string rlt = streamReader.ReadToEnd();
                 if (ThisAddIn.g_bDebugMode)
                 {
@@ -66,7 +65,7 @@ namespace Quarono.Lib
                 }
                 stream.Close();
                 streamReader.Close();
-                respose.Close();
+                response.Close();
                 return rlt;
             }
             catch (Exception xpt)
@@ -75,7 +74,7 @@ namespace Quarono.Lib
                 string s = string.Format("UrlPost: Url='{0}*{1}', ERRMSG='{2}'", vUrl, strPostProc, xpt.Message);
                 ThisAddIn.g_log.Printf(true, s);
                 // What a failed write or read left open is let go of.
-                respose?.Close();
+                response?.Close();
                 requestReport?.Abort();
                 return "*1001\n" + s;
             }

@@ -383,7 +383,7 @@ ExitLabel:
                 return;
             }
             runab.mz_stat = 1; //变1时，不能释放，只能像下面这样注销 runab1。
-            runab.ctor(tBeg, m2k_session.mA, vAbId, vAbType, m2k_session);
+            runab.ctor(tBeg, m2k_session.mSite, vAbId, vAbType, m2k_session);
             Thread t = new Thread(() =>
             {
                 tBgABPreLoad(runab);
@@ -406,7 +406,7 @@ ExitLabel:
 
             M2KSession m2k_session = mForm.m_m2k_session;
             Quarono.XLib.M2KRunABId runab1 = new Quarono.XLib.M2KRunABId();
-            runab1.ctor(tBeg, m2k_session.mA, vAbId, vAbType, m2k_session);
+            runab1.ctor(tBeg, m2k_session.mSite, vAbId, vAbType, m2k_session);
 
             int nRet = 0;
             string szEMsg = "*";

@@ -16,8 +16,8 @@ namespace Quarono.XLib
 	}
 
 	/// <summary>
-	/// A reply with the caller's outcome in r: 0 ok, 1 status not 0, 20 transport error, 21 not
-	/// JSON, -34 exception.
+	/// A reply with the caller's outcome in r: 0 ok, 1 status not 0 (CSV export: empty reply),
+	/// 20 transport error, 21 not JSON (CSV export: not CSV), -34 exception.
 	/// </summary>
 	public class JM2kRet1 : JM2kRet
 	{

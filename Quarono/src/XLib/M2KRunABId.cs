@@ -22,7 +22,7 @@ namespace Quarono.XLib
 
 		public int mz_rc, mz_stat, mz_result, tId;
 		public DateTime mz_tOver;
-		public string mA, m_AbId, m_fnamepfx;
+		public string mSite, m_AbId, m_fnamepfx;
 		public int m_AbType;
 		public M2KSession m_session;
 		M2KRunABId_Pool m_pool;
@@ -40,19 +40,19 @@ namespace Quarono.XLib
 			ctor();
 		}
 
-		public void ctor(DateTime vBeg, string vA, string vAbId, int vAbType, M2KSession vSession)
+		public void ctor(DateTime vBeg, string vSite, string vAbId, int vAbType, M2KSession vSession)
 		{
 			tBeg = vBeg;
-			mA = vA;
+			mSite = vSite;
 			m_AbId = vAbId;
 			m_AbType = vAbType;
 			m_session = vSession;
-			m_fnamepfx = Regex.Replace(vA + "_" + vSession.mU + "_" + vAbId, @"[^\w.@-]", "_");
+			m_fnamepfx = Regex.Replace(vSite + "_" + vSession.mU + "_" + vAbId, @"[^\w.@-]", "_");
 		}
 
 		public void ctorF(M2KRunABId vRun)
 		{
-			ctor(vRun.tBeg, vRun.mA, vRun.m_AbId, vRun.m_AbType, vRun.m_session);
+			ctor(vRun.tBeg, vRun.mSite, vRun.m_AbId, vRun.m_AbType, vRun.m_session);
 		}
 
 		public void zRmRef()
@@ -121,7 +121,7 @@ namespace Quarono.XLib
 		/// </summary>
 		public int downloadAbId(string vPfx)
 		{
-			JM2kRet1 wRt = M2KV7.sUserAddressBookExportCgi(mA, m_session.mLoginCookieD, m_AbId, m_AbType);
+			JM2kRet1 wRt = M2KV7.sUserAddressBookExportCgi(mSite, m_session.mLoginCookieD, m_AbId, m_AbType);
 			if (wRt.r != 0)
 			{
 				Print("LoadAB:DD:" + wRt.r + ":" + wRt.data);

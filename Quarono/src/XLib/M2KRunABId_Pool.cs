@@ -31,7 +31,8 @@ namespace Quarono.XLib
 		}
 
 		/// <summary>
-		/// Unlike zNF, never creates an entry. It returns null when the id is not running.
+		/// Unlike zNF, never creates an entry. It returns null when the pool holds no entry for
+		/// the id: no run going and no ended run whose result is still to be taken.
 		/// </summary>
 		public M2KRunABId zF(string vAbId)
 		{

@@ -18,7 +18,7 @@ namespace Quarono.XLib
 		public static readonly string[] ULIST_FIELDS = { "path", "NickName", "FirstName", "LastName", "Email1Address", "Email2Address", "Email3Address", "CompanyName", "Department" };
 
 		public string mLoginCookieD;
-		public string mA;
+		public string mSite;
 		public string mU;
 		public string mBaseDir;
 		public M2KRunABId_Pool m_runab_pool = new M2KRunABId_Pool();
@@ -35,13 +35,13 @@ namespace Quarono.XLib
 		}
 
 		/// <summary>
-		/// Signs in; on r 0 the session is kept as mLoginCookieD. mA is the site the book exports
+		/// Signs in; on r 0 the session is kept as mLoginCookieD. mSite is the site the book exports
 		/// are fetched from.
 		/// </summary>
 		public JM2kRet1 login26(string vSite, bool vSSL, string vA, string vP)
 		{
 			string wUrl;
-			M2KV7.sUrlAPI(out mA, out wUrl, vSite, vSSL);
+			M2KV7.sUrlAPI(out mSite, out wUrl, vSite, vSSL);
 			mU = vA;
 			JM2kRet1 wRt = M2KV7.sLogin(wUrl, vA, vP);
 			if (wRt.r == 0) mLoginCookieD = wRt.data;

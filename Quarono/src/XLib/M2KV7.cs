@@ -5,7 +5,7 @@ namespace Quarono.XLib
 	public partial class M2KV7
 	{
 		/// <summary>
-		/// Key name used when reading a stored password, not a password value.
+		/// Name of the password field in the login form (see CGICMD_LOGIN), not a password value.
 		/// </summary>
 		public static string PASSWD = "password";
 

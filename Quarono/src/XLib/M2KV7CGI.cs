@@ -101,12 +101,12 @@ namespace Quarono.XLib
 				// An empty reply throws here and ends up in the catch, which returns null.
 				if (str[0] != '*')
 				{
-					JM2kRet myDeserializedClass = JsonConvert.DeserializeObject<JM2kRet>(str);
-					wStep = wStep + ":" + myDeserializedClass.status.code;
-					G.g_log.PrintE(myDeserializedClass.status.code != 0, wStep);
+					JM2kRet wReply = JsonConvert.DeserializeObject<JM2kRet>(str);
+					wStep = wStep + ":" + wReply.status.code;
+					G.g_log.PrintE(wReply.status.code != 0, wStep);
 					// Returns the session data only on status code 0. Every other case logs and
 					// returns null.
-					if (myDeserializedClass.status.code == 0) return myDeserializedClass.data;
+					if (wReply.status.code == 0) return wReply.data;
 				}
 				wStep = wStep + ":*" + str;
 				G.g_log.Print(wStep);
@@ -143,12 +143,12 @@ namespace Quarono.XLib
 				}
 				// JsonReaderException is caught before the general handler so non-JSON replies
 				// return r = 21 with the raw text.
-				JM2kRet1 myDeserializedClass = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
-				wStep = wStep + ":" + myDeserializedClass.status.code;
-				G.g_log.PrintE(myDeserializedClass.status.code != 0, wStep);
-				if (myDeserializedClass.status.code == 0) myDeserializedClass.r = 0;
-				else myDeserializedClass.r = 1;
-				return myDeserializedClass;
+				JM2kRet1 wReply = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
+				wStep = wStep + ":" + wReply.status.code;
+				G.g_log.PrintE(wReply.status.code != 0, wStep);
+				if (wReply.status.code == 0) wReply.r = 0;
+				else wReply.r = 1;
+				return wReply;
 			}
 			catch (JsonReaderException)
 			{
@@ -183,8 +183,8 @@ namespace Quarono.XLib
 				}
 				// Only status is copied into the result. Any list payload in the reply is not
 				// returned.
-				JM2kRet0 myDeserializedClass = JsonConvert.DeserializeObject<JM2kRet0>(lastStr);
-				wTRt.status = myDeserializedClass.status;
+				JM2kRet0 wReply = JsonConvert.DeserializeObject<JM2kRet0>(lastStr);
+				wTRt.status = wReply.status;
 				if (wTRt.status.code == 0) wTRt.r = 0;
 				else wTRt.r = 1;
 				return wTRt;
@@ -225,11 +225,11 @@ namespace Quarono.XLib
 					wTRt.data = lastStr;
 					return wTRt;
 				}
-				JM2kRet1 myDeserializedClass = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
-				if (myDeserializedClass.status.code == 0) myDeserializedClass.r = 0;
-				else myDeserializedClass.r = 1;
+				JM2kRet1 wReply = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
+				if (wReply.status.code == 0) wReply.r = 0;
+				else wReply.r = 1;
 
-				return myDeserializedClass;
+				return wReply;
 			}
 			catch (JsonReaderException)
 			{
@@ -267,10 +267,10 @@ namespace Quarono.XLib
 					wTRt.data = lastStr;
 					return wTRt;
 				}
-				JM2kRet1 myDeserializedClass = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
-				if (myDeserializedClass.status.code == 0) myDeserializedClass.r = 0;
-				else myDeserializedClass.r = 1;
-				return myDeserializedClass;
+				JM2kRet1 wReply = JsonConvert.DeserializeObject<JM2kRet1>(lastStr);
+				if (wReply.status.code == 0) wReply.r = 0;
+				else wReply.r = 1;
+				return wReply;
 
 			}
 			catch (JsonReaderException)
