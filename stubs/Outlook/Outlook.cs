@@ -41,11 +41,10 @@ namespace OutlookStandIn
 			Microsoft.Office.Interop.Outlook.Application.Changed -= Save;
 		}
 
-		/// <summary>Loads the add-in from the dll beside this program, runs its startup, and loads its ribbons.</summary>
+		/// <summary>Loads the add-in from the given dll, runs its startup, and loads its ribbons.</summary>
 		public void LoadAddIn(string dll)
 		{
-			Assembly asm = Assembly.LoadFrom(dll);
-			Type t = asm.GetTypes().First(x => typeof(OutlookAddInBase).IsAssignableFrom(x));
+			Type t = Assembly.LoadFrom(dll).GetTypes().First(x => typeof(OutlookAddInBase).IsAssignableFrom(x));
 			AddIn = (OutlookAddInBase)Activator.CreateInstance(t, new OutlookFactory(), this);
 			AddIn.Start();
 			Ribbons = AddIn.CreateRibbonObjects();
@@ -76,8 +75,8 @@ namespace OutlookStandIn
 			f.Name = (string)j["name"] ?? f.Name;
 			foreach (JObject c in j["items"] ?? new JArray())
 			{
-				var item = new Microsoft.Office.Interop.Outlook.ContactItem { Parent = f };
-				foreach (var p in (JObject)c) item.Properties[p.Key] = p.Value.ToObject<object>();
+				var item = new ContactItem { Parent = f };
+				foreach (var p in c) item.Properties[p.Key] = p.Value.ToObject<object>();
 				f.Items.Add(item);
 			}
 			foreach (JObject sub in j["folders"] ?? new JArray())

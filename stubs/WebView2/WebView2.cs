@@ -323,11 +323,11 @@ namespace Microsoft.Web.WebView2.Core
 
         internal void Mouse(string type, MouseEventArgs e, Keys modifiers)
         {
-            bool press = type == "mousePressed" || type == "mouseReleased";
-            string button = !press ? "none" : e.Button == MouseButtons.Left ? "left" : e.Button == MouseButtons.Right ? "right" : e.Button == MouseButtons.Middle ? "middle" : "none";
+            bool pressOrRelease = type == "mousePressed" || type == "mouseReleased";
+            string button = !pressOrRelease ? "none" : e.Button == MouseButtons.Left ? "left" : e.Button == MouseButtons.Right ? "right" : e.Button == MouseButtons.Middle ? "middle" : "none";
             Post("Input.dispatchMouseEvent", new
             {
-                type, x = e.X, y = e.Y, button, clickCount = press ? Math.Max(e.Clicks, 1) : 0,
+                type, x = e.X, y = e.Y, button, clickCount = pressOrRelease ? Math.Max(e.Clicks, 1) : 0,
                 deltaX = 0, deltaY = type == "mouseWheel" ? -e.Delta : 0, modifiers = Modifiers(modifiers)
             });
         }

@@ -100,7 +100,7 @@ namespace Quarono.Tests
 			}
 		}
 
-		static ScriptManagerWV2_Contact Session(TestHost host, M2kServer srv)
+		static ScriptManagerWV2_Contact SignedInScriptManager(TestHost host, M2kServer srv)
 		{
 			var form = new UWebVw2Base { m_m2k_session = new M2KSession(host.Dir) };
 			form.Init();
@@ -131,7 +131,7 @@ namespace Quarono.Tests
 			using (var srv = new M2kServer(DATA))
 			using (var host = new TestHost())
 			{
-				var sm = Session(host, srv);
+				var sm = SignedInScriptManager(host, srv);
 				Func<int> dirs = () => (int)JObject.Parse(sm.nGetABDirS("1", 1))["aRet"];
 				Assert.Equal(101, dirs());
 				Assert.Equal(1, (int)BgOver(sm, "1")["rslt"]);
@@ -157,13 +157,13 @@ namespace Quarono.Tests
 			}
 		}
 
-		/// <summary>Fields as CSV_Parse gives them: each one's bytes and a zero.</summary>
 		[Theory]
 		[InlineData("utf-16BE", "12")]
 		[InlineData("utf-16", "13")]
 		[InlineData("gb18030", "14")]
 		public void DecodesARecordInTheCharsetItsCodeNames(string charset, string code)
 		{
+			// Fields as CSV_Parse gives them: each one's bytes and a zero.
 			Func<Encoding, string, byte[]> field = (e, s) => e.GetBytes(s).Concat(new byte[] { 0 }).ToArray();
 			string[] row;
 			Assert.True(Charset.BytesArrayToStrings(new[] { field(Encoding.GetEncoding(charset), "王A𠮷"), null, null, field(Encoding.UTF8, code) }, out row));
@@ -176,7 +176,7 @@ namespace Quarono.Tests
 			using (var srv = new M2kServer(DATA))
 			using (var host = new TestHost())
 			{
-				var sm = Session(host, srv);
+				var sm = SignedInScriptManager(host, srv);
 				foreach (string id in new[] { "2", "1" })
 				{
 					sm.nGetABDirS(id, 1);

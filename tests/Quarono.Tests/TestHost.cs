@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Office.Tools.Ribbon;
 using OutlookStandIn;
-using Quarono;
 
 // The tests share the add-in's statics (its settings folder, log and ribbon), so they run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
