@@ -184,7 +184,7 @@ namespace Quarono
             ubound = stListADBS.Count;
             for (int i = 0; i < ubound; i++)
             {
-                var m_dt = 0;
+                var nContentType = 0;
                 var obj = stListADBS[i];
                 string szOrigChkSum = string.Empty;
                 string szNewChkSum = string.Empty;
@@ -197,9 +197,9 @@ namespace Quarono
                 ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: after ComtactsExport, ret='{0}'", bRet));
                 if (bRet)
                 {
-                    HWR.GetContentType(pContent, nContentLength, out m_dt);
-                    ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: dataType='{0}'", m_dt));
-                    switch (m_dt)
+                    HWR.GetContentType(pContent, nContentLength, out nContentType);
+                    ThisAddIn.g_log.Printf(ThisAddIn.g_bDebugMode, string.Format("GetM2kFSChkSum: dataType='{0}'", nContentType));
+                    switch (nContentType)
                     {
                         // This branch and the default branch leave the book's new checksum as it
                         // was. Only the other branches set it.
