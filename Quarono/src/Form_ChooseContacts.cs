@@ -258,9 +258,9 @@ namespace Quarono
                 bSaved = false;
 
                 string szADBName;
-                // With the full-name setting and a non-zero type, the text after the first '@' in the ID is appended. ID
-                // "id@dom" with name "Staff" gives "Staff (dom)". A trailing '@' gives "(System)",
-                // and no '@' at all gives "()".
+                // With the full-name setting and a non-zero type, the text after the first '@' in
+                // the ID is appended. ID "id@dom" with name "Staff" gives "Staff (dom)". A trailing
+                // '@' gives "(System)", and no '@' at all gives "()".
                 if (g_Account.GetFullADBName() && !List_M2KADB[1].Equals("0"))
                 {
                     string szDomainName = "";

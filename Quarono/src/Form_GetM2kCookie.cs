@@ -34,7 +34,8 @@ namespace Quarono
             ThisAddIn.g_log.Printf(true, string.Format("Form_GetM2kCookie: no parent form.")); Close();
         }
 
-        // Receives the account, and the type and the names of its methods that take the cookie and the crumb.
+        // Receives the account, and the type and the names of its methods that take the cookie
+        // and the crumb.
         public Form_GetM2kCookie(Account stAccount, string szTypeName, string szSetCookieMethod, string szSetCrumbMethod)
         {
             if (stAccount == null || string.IsNullOrEmpty(szTypeName) || string.IsNullOrEmpty(szSetCookieMethod) || string.IsNullOrEmpty(szSetCrumbMethod))
